@@ -1,7 +1,7 @@
 /*
  * Runs a recycling scroll list in which a small pool of button instances stands in for
  * _buttonTotalCount entries along one axis. The pool holds enough buttons for one viewport plus
- * two. Awake sizes the pool from the prefab and viewport. Start instantiates the pool under the
+ * two, and no more than the entries. Awake sizes the pool from the prefab and viewport. Start instantiates the pool under the
  * content view and lays out entries 0 onward. Every Update resizes the content if needed, measures
  * how far it moved, and moves buttons that left one edge to the opposite end of the visible range,
  * calling Reset with each button's new entry index.
@@ -94,6 +94,8 @@ public class ButtonScrollAreaMgr : MonoBehaviour {
     // Use this for initialization
     void Start () {
         _buttonFirstIdx = 0;
+        if (_screenButtonMaxCount > _buttonTotalCount)
+            _screenButtonMaxCount = _buttonTotalCount;
         _buttonLastIdx = _screenButtonMaxCount - 1;
         bool isFirst = false;
         // The pool is instantiated only while the array is null; otherwise the existing instances

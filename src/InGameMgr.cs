@@ -1575,7 +1575,7 @@ public class InGameMgr : MonoBehaviour
                         {
                             _gameOverType = GameOverType.EmptyArrow;
                         }
-                        if (_playerCtrl.GetDeadState() != PlayerCtrl.PlayerDeadState.None || _wifeDamaged)
+                        if (_playerCtrl.GetDeadState() != PlayerCtrl.PlayerDeadState.Live || _wifeDamaged)
                         {
                             _gameOverType = GameOverType.Dead;
                         }
@@ -1586,7 +1586,7 @@ public class InGameMgr : MonoBehaviour
                 {
                     if(_gameOverType == GameOverType.None)
                     {
-                        if (_playerCtrl.GetDeadState() != PlayerCtrl.PlayerDeadState.None)
+                        if (_playerCtrl.GetDeadState() != PlayerCtrl.PlayerDeadState.Live)
                         {
                             _gameOverType = GameOverType.ModeEnd;
                         }
@@ -1735,7 +1735,7 @@ public class InGameMgr : MonoBehaviour
     {
         for (int i = 0; i < _npcCtrlList.Count; i++)
         {
-            _npcCtrlList[i].SetDie(Vector3.zero);
+            _npcCtrlList[i].SetDie(Vector3.zero, -1);
         }
     }
 

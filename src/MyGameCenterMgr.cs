@@ -153,7 +153,7 @@ public class MyGameCenterMgr : Singleton<MyGameCenterMgr>
         Social.ShowAchievementsUI();
     }
 
-    public void CheckAchievementType(AchievementData.AchieveType type, int value1, int value2)
+    public void CheckAchievementType(AchievementData.AchieveType type, int value1, int value2 = 0)
     {
         for (int i = 0; i < _acievementData.Length; i++)
         {

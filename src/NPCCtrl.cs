@@ -765,6 +765,10 @@ public class NPCCtrl : MonoBehaviour
     private void Update()
     {
         SetStartState();
+        if (!_isDead && _damagePause <= 0f && !_bNowPause)
+        {
+            _actionCtrl.Update();
+        }
         if (_isDead)
         {
             UpdateAfterDeadRagdoll();
@@ -1694,7 +1698,7 @@ public class NPCCtrl : MonoBehaviour
         arrowCtrl.ChangePostionToHeadCenter(_headModel.transform.position);
         coll.gameObject.transform.SetParent(_headModel.transform);
         _headArrow = coll.gameObject;
-        InGameMgr.instance.DistroyLiveArrow(coll.gameObject, isDestroyObject: false);
+        InGameMgr.instance.DistroyLiveArrow(coll.gameObject, objectDestroy: false);
     }
 
     private void DamageEffect(bool isWeakHead = false)

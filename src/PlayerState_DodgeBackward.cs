@@ -31,7 +31,7 @@ public class PlayerState_DodgeBackward : StateMachineBehaviour
 
     override public void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
-        if (_pcCtrl.GetDeadState() == PlayerCtrl.PlayerDeadState.NONE)
+        if (_pcCtrl.GetDeadState() == PlayerCtrl.PlayerDeadState.Live)
         {
             _dodgeTime += InGameMgr.instance.GetInGameDeltaTime(true);
 
@@ -50,7 +50,7 @@ public class PlayerState_DodgeBackward : StateMachineBehaviour
 
     public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
-        if (_pcCtrl.GetDeadState() == PlayerCtrl.PlayerDeadState.NONE)
+        if (_pcCtrl.GetDeadState() == PlayerCtrl.PlayerDeadState.Live)
         {
             _pcCtrl.SetPositionAndRotation(_pcCtrl._hidePosition.transform.position, _pcCtrl._hidePosition.transform.rotation);
 

@@ -92,7 +92,7 @@ public class ReviewPopupCtrl : MonoBehaviour {
     {
         // Completion is recorded before handing off to the feedback e-mail.
         SetReviewPopupComplete(true);
-        MyUtil.GoFeedbackEMail();
+        MyUtil.GoFeedbackEMail(0);
     }
 
     /// <summary>

@@ -4,6 +4,33 @@ using System.Collections.Generic;
 
 public class SoundMgr : Singleton<SoundMgr>
 {
+	// 사운드 ID (사운드 리스트의 ID)
+	public static class FXChannel
+	{
+		public const int BOW_DRAW = 10010;
+		public const int HIT_WOOD = 10011;
+		public const int HIT_BOARD = 10012;
+	}
+
+	public static class FxSoundType
+	{
+		public const int ArrowGet = 9;
+		public const int TankLevelUP = 10;
+	}
+
+	public enum FX
+	{
+		Select_SKILL = 11,
+		Unselect_SKILL = 12,
+	}
+
+	public enum eFXAudioClips
+	{
+		_playerDrawing = FXChannel.BOW_DRAW,
+		_playerHit = 10013,
+		_playerShot = 10014,
+	}
+
 	private bool _isInit = false;
 	Dictionary<int, SoundListData> _dicSoundList;
 

@@ -71,6 +71,7 @@ public class TitleMgr : MonoBehaviour
 		MyGameCenterMgr.Instance.InitMyGameCenterMgr();
 		PluginMgr.Instance.InitPluginMgr();
 		Fader.Instance.SetColor(Color.black);
+		DontDestroyOnLoad(Instantiate(_InAppManagerPrefab));
 
 		Debug.Log("[lastArrows] MyMGR complete Start ------------------");
 		Resources.LoadAll("PreLoad");
