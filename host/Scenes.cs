@@ -41,5 +41,9 @@ public static partial class Scenes
 		title._touchScreen = Child(title, "_touchScreen", false);
 		title._InAppManagerPrefab = Engine.Prefab("InAppManager");
 		title._InAppManagerPrefab.AddComponent<IAPListener>();
+		// TitleMgr 가 읽는 Resources/Prefab/TutorialUI: 꺼진 채 (StartTutorial 이 켠다), 튜토리얼 애니메이션 하나
+		GameObject tutorialUI = Engine.Prefab("Prefab/TutorialUI");
+		tutorialUI.SetActive(false);
+		tutorialUI.AddComponent<TutorialUI>()._tutorialAniPrefabList = new GameObject[1];
 	}
 }

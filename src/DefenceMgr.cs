@@ -111,17 +111,14 @@ public class DefenceMgr : MonoBehaviour
 		_waveSpawnLeft = Math.Min(_waveMobCount + wave, _waveMobCountMax);
 	}
 
-	// 웨이브가 오를수록 강한 몹이 섞인다. 리더는 웨이브 첫 몹으로만 나온다.
+	// 웨이브가 오를수록 강한 몹이 섞인다. LeaderAttack 웨이브부터는 웨이브 첫 몹이 리더 (공격, 부활 번갈아)
 	private DefenceMobType GetWaveMobType(int wave)
 	{
-		int maxType = Math.Min(wave + 1, (int)DefenceMobType.LeaderAttack);
-		DefenceMobType type = (DefenceMobType)UnityEngine.Random.Range(0, maxType);
-
 		if (_waveSpawnLeft == Math.Min(_waveMobCount + wave, _waveMobCountMax) - 1 && wave >= (int)DefenceMobType.LeaderAttack)
 		{
-			type = (wave % 2 == 0) ? DefenceMobType.LeaderAttack : DefenceMobType.LeaderRessurection;
+			return (wave % 2 == 0) ? DefenceMobType.LeaderAttack : DefenceMobType.LeaderRessurection;
 		}
-		return type;
+		return (DefenceMobType)UnityEngine.Random.Range(0, Math.Min(wave + 1, (int)DefenceMobType.LeaderAttack));
 	}
 
 	private void SpawnMob(DefenceMobType type, float speed)

@@ -1159,7 +1159,7 @@ public class PlayerCtrl : MonoBehaviour
         // both cases.
         if (InGameMgr.instance.NowReplay() == false)
         {
-            if (InGameMgr.instance.GetInGameState() == InGameMgr.InGameState.Play && InGameMgr.instance._eInGameMode == InGameMgr.InGameMode.Story)//p-replay
+            if (InGameMgr.instance.GetInGameState() == InGameMgr.InGameState.Play && InGameMgr.instance._eInGameMode == InGameMgr.InGameMode.Story)
             {
                 // Every event is recorded except a DragFoward that repeats the previous event.
                 if (_beforeControlType != PlayerControlType.DragFoward || eType != _beforeControlType)
