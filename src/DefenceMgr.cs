@@ -2,10 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 
 // 디펜스 모드 씬 관리: 몹 풀, 웨이브 출현, 화살 재생성, 점수 표시, 이어하기
-public class DefenceMgr : MonoBehaviour
+public class DefenceMgr : ModeScoreMgr
 {
 	// 값은 DataMgr.GetDefenceMobScore의 인덱스, _mobPrefabs의 인덱스
 	public enum DefenceMobType
@@ -25,7 +24,6 @@ public class DefenceMgr : MonoBehaviour
 	public GameObject[] _mobPrefabs;            // DefenceMobType 순서
 	public GameObject[] _spawnPoints;           // 출현 위치
 	public GameObject[] _wayPoints;             // 출현 위치별 경유지 (플레이어로 가기 전)
-	public GameObject _scoreObject;             // 점수 표시 원본 (Text)
 
 	public float _firstWaveDelay = 2f;
 	public float _waveTime = 20f;               // 웨이브 최대 길이
@@ -35,11 +33,9 @@ public class DefenceMgr : MonoBehaviour
 	public float _mobSpeed = 1.2f;
 	public float _mobSpeedUp = 0.1f;            // 웨이브마다 속도 증가
 	public float _arrowGenTime = 5f;            // 화살 재생성 시간
-	public float _scoreShowTime = 1f;
 
 	private List<GameObject>[] _mobPools;
 	private List<NPCCtrl> _allMobs = new List<NPCCtrl>();
-	private List<GameObject> _scorePool = new List<GameObject>();
 
 	private int _wave = -1;
 	private float _waveTimer;
@@ -187,49 +183,6 @@ public class DefenceMgr : MonoBehaviour
 	public float GetArrowGenTimeR()
 	{
 		return _arrowGenTimer / _arrowGenTime;
-	}
-
-	//////////////////////////////////////////////////////////////score
-	public void CreateScore(Vector3 position, int score, int hitCount)
-	{
-		GameObject scoreObj;
-		if (_scorePool.Count > 0)
-		{
-			scoreObj = _scorePool[_scorePool.Count - 1];
-			_scorePool.RemoveAt(_scorePool.Count - 1);
-		}
-		else
-		{
-			scoreObj = Instantiate(_scoreObject, transform);
-		}
-
-		Text scoreText = scoreObj.GetComponent<Text>();
-		if (hitCount > 1)
-		{
-			scoreText.text = string.Format("+{0} x{1}", score, hitCount);
-		}
-		else
-		{
-			scoreText.text = string.Format("+{0}", score);
-		}
-
-		scoreObj.transform.position = position;
-		scoreObj.SetActive(true);
-		StartCoroutine(MoveScore(scoreObj, position));
-	}
-
-	IEnumerator MoveScore(GameObject scoreObj, Vector3 position)
-	{
-		float time = 0f;
-		while (time < _scoreShowTime)
-		{
-			time += Time.deltaTime;
-			scoreObj.transform.position = position + Vector3.up * (time / _scoreShowTime);
-			yield return null;
-		}
-
-		scoreObj.SetActive(false);
-		_scorePool.Add(scoreObj);
 	}
 
 	//////////////////////////////////////////////////////////////option

@@ -338,19 +338,18 @@ public class NPCActionCtrl
 
 	private void UpdateSpell(float dt)
 	{
-		Vector3 center = _spellCenter;
 		if (_nowTeleporting)
 		{
 			bool wasGone = _timer >= _teleportTime;
 			_timer += dt;
 			if (!wasGone && _timer >= _teleportTime)
 			{
-				Vector3 dir = _npc.GetPosition() - center;
+				// 시체 옆 1.5m 에 나타난다
+				Vector3 dir = _npc.GetPosition() - _spellCenter;
 				dir.y = 0f;
-				Vector3 pos = center + dir.normalized * 1.5f;
+				Vector3 pos = _spellCenter + dir.normalized * 1.5f;
 				pos.y = _npc.GetPosition().y;
 				_npc._nvAgent.Warp(pos);
-				_npc.SetPosition(pos);
 			}
 			float scale = Mathf.Abs(_timer - _teleportTime) / _teleportTime;
 			if (_timer >= _teleportTime * 2f)
@@ -365,9 +364,9 @@ public class NPCActionCtrl
 		}
 		if (!_npc.NowCasting())
 		{
-			TurnTo(center, 360f);
+			TurnTo(_spellCenter, 360f);
 			_npc.CastResurrection(true, _castTime);
-			_npc.SetSpellEffectPosition(0, center);
+			_npc.SetSpellEffectPosition(0, _spellCenter);
 			_timer = _castTime;
 			return;
 		}
@@ -396,9 +395,9 @@ public class NPCActionCtrl
 		return MyUtil.CheckArrive(_npc.GetPosition(), target, distance, false);
 	}
 
-	private bool TurnTo(Vector3 target, float step)
+	private void TurnTo(Vector3 target, float step)
 	{
-		return TurnToAngle(MyUtil.Get2DAngleFromVectorXZ(_npc.GetPosition(), target), step);
+		TurnToAngle(MyUtil.Get2DAngleFromVectorXZ(_npc.GetPosition(), target), step);
 	}
 
 	// y 축 각도를 step 만큼 목표 각도로 돌린다. 도달하면 true
