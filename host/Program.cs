@@ -120,16 +120,16 @@ public static class Host
 		return System.Convert.ChangeType(s, t, _inv);
 	}
 
-	static UnityEngine.Touch MakeTouch(Vector2 pos, Vector2 delta, TouchPhase phase)
+	static UnityEngine.Touch MakeTouch(Vector2 pos, TouchPhase phase)
 	{
-		return new UnityEngine.Touch { fingerId = 0, position = pos, deltaPosition = delta, deltaTime = Engine.FrameTime, phase = phase };
+		return new UnityEngine.Touch { fingerId = 0, position = pos, deltaTime = Engine.FrameTime, phase = phase };
 	}
 
 	static void Touch(Vector2 pos)
 	{
-		Engine.SetTouches(MakeTouch(pos, Vector2.zero, TouchPhase.Began));
+		Engine.SetTouches(MakeTouch(pos, TouchPhase.Began));
 		Engine.Step();
-		Engine.SetTouches(MakeTouch(pos, Vector2.zero, TouchPhase.Ended));
+		Engine.SetTouches(MakeTouch(pos, TouchPhase.Ended));
 		Engine.Step();
 		Engine.SetTouches();
 	}
@@ -137,17 +137,15 @@ public static class Host
 	static void Drag(Vector2 from, Vector2 to, float seconds)
 	{
 		int frames = Math.Max(1, (int)Math.Ceiling(seconds / Engine.FrameTime));
-		Engine.SetTouches(MakeTouch(from, Vector2.zero, TouchPhase.Began));
+		Engine.SetTouches(MakeTouch(from, TouchPhase.Began));
 		Engine.Step();
-		Vector2 last = from;
 		for (int i = 1; i <= frames; i++)
 		{
 			Vector2 p = Vector2.Lerp(from, to, (float)i / frames);
-			Engine.SetTouches(MakeTouch(p, p - last, TouchPhase.Moved));
+			Engine.SetTouches(MakeTouch(p, TouchPhase.Moved));
 			Engine.Step();
-			last = p;
 		}
-		Engine.SetTouches(MakeTouch(to, Vector2.zero, TouchPhase.Ended));
+		Engine.SetTouches(MakeTouch(to, TouchPhase.Ended));
 		Engine.Step();
 		Engine.SetTouches();
 	}

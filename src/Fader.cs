@@ -23,8 +23,8 @@ public class Fader : Singleton<Fader>
 
 	private Queue<FadeStep> _stepQueue = new Queue<FadeStep>();
 
-	private Color _color = Color.black;
 	private float _alpha = 0f;
+	private Color _color = Color.black;
 
 	private bool _isStepStarted = false;
 	private float _stepStartAlpha = 0f;

@@ -1,5 +1,5 @@
 // Stand-in for the on-screen joystick plug-in CnControls: the axes and isJoystickUIOn are set by the host
-// (SetStick / ReleaseStick, the on-screen stick's part); SetDrawOn keeps its flag.
+// (SetStick / ReleaseStick, the on-screen stick's part); SetDrawOn keeps the flag.
 using System;
 
 namespace CnControls
@@ -10,8 +10,7 @@ namespace CnControls
 
 		static float _horizontal;
 		static float _vertical;
-
-		public static bool IsDrawOn { get; private set; }
+		static bool _drawOn;
 
 		public static float GetAxis(string axisName)
 		{
@@ -24,7 +23,7 @@ namespace CnControls
 
 		public static void SetDrawOn(bool on)
 		{
-			IsDrawOn = on;
+			_drawOn = on;
 		}
 
 		// host: the stick is held at (x, y), each -1..1

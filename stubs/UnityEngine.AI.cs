@@ -30,8 +30,6 @@ namespace UnityEngine.AI
 		public Vector3 velocity { get { return _velocity; } set { _velocity = value; } }
 
 		// straight-line distance to the destination; 0 with no path
-		public float remainingDistance { get { return _hasPath ? Length(_destination - transform.position) : 0f; } }
-
 		public bool SetDestination(Vector3 target)
 		{
 			_destination = target;

@@ -14,7 +14,7 @@
 //          "bDraw"   bool is true, or trigger is set (a trigger named by a transition that fires is consumed)
 //          "!bDraw"  bool is false (and trigger not set)
 //          "exit"    end of the state: normalizedTime >= 1
-//          "fX>0.5", "fX<0.5", "nX==2", "nX!=2"   float / int parameter compared with a number
+//          "fX>0.5", "fX<0.5", "fX==2", "fX!=2"   float parameter compared with a number
 //        Checked in the order added, Any-state transitions first; at most one fires per frame, with no blend.
 //   void AddEvent(string state, float normalizedTime, string method)
 //        animation event: Engine.SendMessage(animator's GameObject, method) when the state's time passes it
@@ -27,7 +27,7 @@
 //
 // ---- Colliders and physics (for scene stand-ins) ----
 //   BoxCollider: center (local), size (local, default 1,1,1); SphereCollider: center, radius (default 0.5).
-//   Collider: enabled, isTrigger, bounds (world box: rotation and lossyScale applied, then axis-aligned); a collider
+//   Collider: enabled, isTrigger; its world box has rotation and lossyScale applied, then is axis-aligned; a collider
 //   belongs to the nearest Rigidbody on its object or its parents.
 //   Rigidbody: velocity, angularVelocity, mass (1), drag (0), angularDrag (0.05), useGravity (true), isKinematic,
 //   freezeRotation, AddForce(force), AddExplosionForce(force, center, radius[, upwards]).
@@ -230,8 +230,6 @@ namespace UnityEngine
 			extents = size * 0.5f;
 		}
 
-		public Vector3 size { get { return extents * 2f; } set { extents = value * 0.5f; } }
-
 		public Vector3 min { get { return center - extents; } }
 
 		public Vector3 max { get { return center + extents; } }
@@ -317,8 +315,6 @@ namespace UnityEngine
 		// the nearest Rigidbody on the object or its parents
 		internal Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 
-		public Bounds bounds { get { return WorldBounds(); } }
-
 		internal abstract Bounds WorldBounds();
 
 		// world-space box of a local box (center, half size): rotation and scale applied, then made axis-aligned
@@ -382,13 +378,9 @@ namespace UnityEngine
 		public GameObject gameObject { get { return _collider.gameObject; } }
 	}
 
-	// src does not read the hit; the stand-in keeps what it found
+	// src does not read the hit
 	public struct RaycastHit
 	{
-		internal Collider _collider;
-		internal Vector3 _point;
-		internal Vector3 _normal;
-		internal float _distance;
 	}
 
 	public struct LayerMask
@@ -446,23 +438,17 @@ namespace UnityEngine
 				if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0)
 					continue;
 				float t;
-				Vector3 normal;
-				if (!RayHits(c, origin, dir, out t, out normal) || t > best)
+				if (!RayHits(c, origin, dir, out t) || t > best)
 					continue;
 				best = t;
 				hit = true;
-				hitInfo._collider = c;
-				hitInfo._distance = t;
-				hitInfo._point = origin + dir * t;
-				hitInfo._normal = normal;
 			}
 			return hit;
 		}
 
-		static bool RayHits(Collider c, Vector3 o, Vector3 d, out float t, out Vector3 normal)
+		static bool RayHits(Collider c, Vector3 o, Vector3 d, out float t)
 		{
 			t = 0f;
-			normal = Vector3.zero;
 			SphereCollider sphere = c as SphereCollider;
 			if (sphere != null)
 			{
@@ -477,7 +463,6 @@ namespace UnityEngine
 				if (b > 0f || disc < 0f)
 					return false;
 				t = -b - (float)Math.Sqrt(disc);
-				normal = (o + d * t - center) / r;
 				return true;
 			}
 			Bounds box = c.WorldBounds();
@@ -503,8 +488,6 @@ namespace UnityEngine
 			if (tmin < 0f || axis < 0)
 				return false;   // starts inside, or behind
 			t = tmin;
-			float sign = da[axis] > 0f ? -1f : 1f;
-			normal = axis == 0 ? new Vector3(sign, 0f, 0f) : axis == 1 ? new Vector3(0f, sign, 0f) : new Vector3(0f, 0f, sign);
 			return true;
 		}
 
@@ -639,18 +622,12 @@ namespace UnityEngine
 
 	public struct AnimatorStateInfo
 	{
-		internal string _name;
 		internal float _length;
 		internal float _speed;
-		internal float _normalizedTime;
 
 		public float length { get { return _length; } }
 
 		public float speed { get { return _speed; } }
-
-		public float normalizedTime { get { return _normalizedTime; } }
-
-		internal bool IsName(string name) { return _name == name; }
 	}
 
 	public class Animator : Behaviour
@@ -698,7 +675,6 @@ namespace UnityEngine
 		[NonSerialized] Dictionary<string, bool> _bools;
 		[NonSerialized] HashSet<string> _triggers;
 		[NonSerialized] Dictionary<string, float> _floats;
-		[NonSerialized] Dictionary<string, int> _ints;
 		[NonSerialized] State _current;
 		[NonSerialized] float _time;
 		[NonSerialized] bool _running;
@@ -718,7 +694,6 @@ namespace UnityEngine
 		Dictionary<string, bool> Bools { get { return _bools ?? (_bools = new Dictionary<string, bool>()); } }
 		HashSet<string> Triggers { get { return _triggers ?? (_triggers = new HashSet<string>()); } }
 		Dictionary<string, float> Floats { get { return _floats ?? (_floats = new Dictionary<string, float>()); } }
-		Dictionary<string, int> Ints { get { return _ints ?? (_ints = new Dictionary<string, int>()); } }
 
 		public void SetBool(string name, bool value) { Bools[name] = value; }
 
@@ -739,11 +714,6 @@ namespace UnityEngine
 			float v;
 			return Floats.TryGetValue(name, out v) ? v : 0f;
 		}
-
-		public void SetInteger(string name, int value) { Ints[name] = value; }
-
-		// the current state (the stand-in's own check; src does not call it)
-		internal AnimatorStateInfo CurrentState { get { return Info(_current); } }
 
 		// ---- graph builder (scene stand-ins)
 
@@ -882,8 +852,7 @@ namespace UnityEngine
 					continue;
 				string name = c.Substring(0, at).Trim();
 				float rhs = float.Parse(c.Substring(at + op.Length).Trim(), CultureInfo.InvariantCulture);
-				int iv;
-				float lhs = Ints.TryGetValue(name, out iv) ? iv : GetFloat(name);
+				float lhs = GetFloat(name);
 				switch (op)
 				{
 					case "==": return lhs == rhs;
@@ -911,10 +880,8 @@ namespace UnityEngine
 			AnimatorStateInfo info = new AnimatorStateInfo();
 			if (s != null)
 			{
-				info._name = s.name;
 				info._length = s.length;
 				info._speed = 1f;
-				info._normalizedTime = _time;
 			}
 			return info;
 		}
@@ -989,11 +956,6 @@ namespace UnityEngine
 			float w = rect.sizeDelta.x * scale.x, h = rect.sizeDelta.y * scale.y;
 			float left = pos.x - rect.pivot.x * w, bottom = pos.y - rect.pivot.y * h;
 			return screenPoint.x >= left && screenPoint.x <= left + w && screenPoint.y >= bottom && screenPoint.y <= bottom + h;
-		}
-
-		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
-		{
-			return RectangleContainsScreenPoint(rect, screenPoint, null);
 		}
 	}
 }

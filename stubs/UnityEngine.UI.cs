@@ -83,7 +83,6 @@ namespace UnityEngine.UI
 	{
 		[SerializeField] bool m_Horizontal = true;
 		[SerializeField] bool m_Vertical = true;
-		[NonSerialized] Vector2 m_Velocity;
 
 		public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
 
@@ -91,7 +90,6 @@ namespace UnityEngine.UI
 
 		public virtual void StopMovement()
 		{
-			m_Velocity = Vector2.zero;
 		}
 	}
 

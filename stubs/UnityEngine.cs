@@ -27,7 +27,6 @@ namespace UnityEngine
 		internal static readonly List<Component> _buildAdded = new List<Component>();
 		internal static bool _buildMode;
 		static string _pendingScene;
-		static string _activeScene = "";
 		internal static bool _quit;
 
 		internal static Touch[] _pendingTouches = new Touch[0];
@@ -41,7 +40,6 @@ namespace UnityEngine
 		internal static event Action<float> PhysicsStep;
 
 		public static bool IsQuit { get { return _quit; } }
-		public static string ActiveSceneName { get { return _activeScene; } }
 
 		public static void RegisterScene(string name, Action build) { _scenes[name] = build; }
 
@@ -58,7 +56,6 @@ namespace UnityEngine
 			_buildMode = false;
 			_scenes.Clear();
 			_pendingScene = null;
-			_activeScene = "";
 			_quit = false;
 			_pendingTouches = new Touch[0];
 			_touches = new Touch[0];
@@ -352,7 +349,6 @@ namespace UnityEngine
 			}
 			_coroutines.RemoveAll(co => co._owner._destroyed);
 			Console.WriteLine("scene " + name);
-			_activeScene = name;
 
 			Action build;
 			_buildAdded.Clear();
@@ -648,8 +644,6 @@ namespace UnityEngine
 
 		public static bool operator !=(Object x, Object y) { return !(x == y); }
 
-		public static implicit operator bool(Object o) { return !IsNull(o); }
-
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
 		public static T Instantiate<T>(T original) where T : Object
@@ -665,11 +659,6 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
 			return (T)Cloner.Clone(original, null, true, position, rotation);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return (T)Cloner.Clone(original, parent, true, position, rotation);
 		}
 
 		public static void Destroy(Object obj)
@@ -771,8 +760,6 @@ namespace UnityEngine
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name, params Type[] components)
 		{
 			this.name = name;
@@ -790,7 +777,6 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return _transform; } }
-		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return _activeSelf; } }
 
 		public bool activeInHierarchy
@@ -915,16 +901,13 @@ namespace UnityEngine
 
 		public GameObject gameObject { get { return _gameObject; } }
 		public Transform transform { get { return _gameObject._transform; } }
-		public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
 
 		internal override string GetName() { return _gameObject != null ? _gameObject.name : base.GetName(); }
 		internal override void SetName(string value) { if (_gameObject != null) _gameObject.name = value; else base.SetName(value); }
 
 		public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
 		public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
 	}
 
@@ -1310,7 +1293,6 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public float deltaTime { get; set; }
 		public TouchPhase phase { get; set; }
 	}
@@ -1318,7 +1300,6 @@ namespace UnityEngine
 	public static class Input
 	{
 		public static int touchCount { get { return Engine._touches.Length; } }
-		public static Touch[] touches { get { return (Touch[])Engine._touches.Clone(); } }
 		public static Touch GetTouch(int index) { return Engine._touches[index]; }
 
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
@@ -1326,19 +1307,12 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return false; }
 		public static bool GetMouseButtonUp(int button) { return false; }
 
-		public static bool GetKey(KeyCode key) { return Engine._keys.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return Engine._keys.Contains(key) && !Engine._prevKeys.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return !Engine._keys.Contains(key) && Engine._prevKeys.Contains(key); }
 	}
 
 	public enum KeyCode
 	{
-		None, Backspace, Tab, Return, Escape, Space, Delete,
-		UpArrow, DownArrow, RightArrow, LeftArrow,
-		Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		LeftShift, RightShift, LeftControl, RightControl, LeftAlt, RightAlt,
-		Mouse0, Mouse1, Mouse2, Menu
+		Escape
 	}
 
 	public sealed class Screen
@@ -1389,13 +1363,10 @@ namespace UnityEngine
 		public static string operatingSystem { get { return "stand-in"; } }
 	}
 
-	// Unity's order: Korean = 23
+	// Unity's value (the language table stores these codes)
 	public enum SystemLanguage
 	{
-		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
-		Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean,
-		Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
-		Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+		Korean = 23
 	}
 
 	// key<TAB>type<TAB>value per line in <GAME_DATA_DIR>/PlayerPrefs.txt, written on every Set
@@ -1458,21 +1429,12 @@ namespace UnityEngine
 		public const float Infinity = float.PositiveInfinity;
 
 		public static float Abs(float f) { return Math.Abs(f); }
-		public static int Abs(int i) { return Math.Abs(i); }
-		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static int Max(int a, int b) { return a > b ? a : b; }
 		public static float Sin(float f) { return (float)Math.Sin(f); }
 		public static float Cos(float f) { return (float)Math.Cos(f); }
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
-		public static float Floor(float f) { return (float)Math.Floor(f); }
 		public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
 		public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
-		public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
-		public static float DeltaAngle(float current, float target)
-		{
-			float d = Repeat(target - current, 360f);
-			return d > 180f ? d - 360f : d;
-		}
 	}
 
 	public struct Vector2
@@ -1487,10 +1449,6 @@ namespace UnityEngine
 
 		public float sqrMagnitude { get { return x * x + y * y; } }
 		public float magnitude { get { return (float)Math.Sqrt(sqrMagnitude); } }
-		public Vector2 normalized
-		{
-			get { float m = magnitude; return m > 1e-5f ? this / m : zero; }
-		}
 
 		public static float Dot(Vector2 a, Vector2 b) { return a.x * b.x + a.y * b.y; }
 		public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
@@ -1504,9 +1462,7 @@ namespace UnityEngine
 
 		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
 		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-		public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
 		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-		public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
 		public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
 		public static bool operator ==(Vector2 a, Vector2 b) { return (a - b).sqrMagnitude < 9.99999944E-11f; }
 		public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
@@ -1553,9 +1509,7 @@ namespace UnityEngine
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-		public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
 		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-		public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
 		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
 		public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 9.99999944E-11f; }
 		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
@@ -1658,8 +1612,6 @@ namespace UnityEngine
 			return n < 1e-12f ? identity : new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
 		}
 
-		public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
-
 		public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
 		{
 			Vector3 f = forward.normalized;
@@ -1709,7 +1661,6 @@ namespace UnityEngine
 		public float r, g, b, a;
 
 		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 
 		public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
 		public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
@@ -1732,12 +1683,10 @@ namespace UnityEngine
 
 	public struct Rect
 	{
-		float _x, _y, _width, _height;
+		float _width, _height;
 
-		public Rect(float x, float y, float width, float height) { _x = x; _y = y; _width = width; _height = height; }
+		public Rect(float x, float y, float width, float height) { _width = width; _height = height; }
 
-		public float x { get { return _x; } set { _x = value; } }
-		public float y { get { return _y; } set { _y = value; } }
 		public float width { get { return _width; } set { _width = value; } }
 		public float height { get { return _height; } set { _height = value; } }
 	}
@@ -1755,11 +1704,6 @@ namespace UnityEngine.SceneManagement
 namespace UnityEngine.Audio
 {
 	internal static class AudioNamespace { }
-}
-
-namespace UnityEngine.EventSystems
-{
-	internal static class EventSystemsNamespace { }
 }
 
 namespace UnityEngine.iOS
