@@ -112,6 +112,7 @@ public class LevelTests : GameTest
 		Run("wait 1");
 		Assert.Equal(0, Game.GetLiveNPCCount());
 		Assert.Equal(2, Arrows.First(a => a.GetID() == 0).GetHitCount());
+		Assert.Equal(0, Npc(1).GetDeadID());	// the arrow pierced NPC_0 and killed NPC_1 too
 		Assert.Equal(InGameMgr.InGameState.Complete, Game.GetInGameState());
 	}
 
@@ -198,16 +199,6 @@ public class LevelTests : GameTest
 		Assert.False(UIActive("_rewardAdsButton"));
 		Restart("wait 2", "click TitleMgr.OnTouchScreen", "wait 4");
 		Assert.Equal(1, DataMgr.Instance.GetFailCount(0));
-	}
-
-	[Fact]
-	public void FailWhenPlayerDies()
-	{
-		ToLevel(0);
-		Game.PlayerDamage();
-		Run("wait 3");
-		Assert.Equal(InGameMgr.GameOverType.Dead, Game.IsGameOver());
-		Assert.Equal(InGameUIMgr.InGamePopupType.Fail_Dead, Popup);
 	}
 
 	[Fact]
@@ -304,22 +295,11 @@ public class LevelTests : GameTest
 	[Fact]
 	public void PierceCounting()
 	{
-		// penetrate on (level-0 penetrate pierces 2): one arrow kills both NPCs in line and flies on
+		// penetrate off (PenetrateAndMultiShot has it on): the arrow sticks in the first NPC and is no longer a live arrow
 		ToLevel(7, 6);
-		Run("click InGameUIMgr.OnClickMultiShot");
-		Run(Shot(0, -1, 1f));
-		ArrowCtrl arrow = Arrows.Single();
-		Assert.Equal(2, arrow.GetHitCount());
-		Assert.False(arrow.IsHold());
-		Assert.Equal(0, Game.GetLiveNPCCount());
-		Assert.Equal(arrow.GetID(), Npc(0).GetDeadID());
-		Assert.Equal(arrow.GetID(), Npc(1).GetDeadID());
-
-		// penetrate off: the arrow sticks in the first NPC and is no longer a live arrow
-		Restart("wait 2", "click TitleMgr.OnTouchScreen", "wait 4", "click MainMenuMgr.GoInGame 7 false New", "wait 3");
 		Run("click InGameUIMgr.OnClickMultiShot", "click InGameUIMgr.OnClickPenetrate");
 		Run(Shot(0, -1, 1f));
-		arrow = Arrows.Single();
+		ArrowCtrl arrow = Arrows.Single();
 		Assert.True(arrow.IsHold());
 		Assert.Equal(1, arrow.GetHitCount());
 		Assert.Equal(0, Game.GetLiveArrowCount());

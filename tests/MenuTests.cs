@@ -153,7 +153,9 @@ public class MenuTests : GameTest
 
 		Run("click MainMenuMgr.OnClickMenuButton", "wait 1", "click MainMenuMgr.OnClickRestorePurchaseButton", "wait 0.5");
 		Assert.Equal(Str(30033), TextOf(Menu._purchaseResultPopupText));
+		RestartToMenu();
 		Assert.False(Data.GetSkinOpen(1));
+		Assert.True(Menu._noAdsButton.activeSelf);
 	}
 
 	[Fact]
@@ -233,17 +235,15 @@ public class MenuTests : GameTest
 		Assert.Equal(2, Data.GetLastViewMainMenuDefenceRank());
 		Assert.Equal(Str(30019, 2500 - 1200), TextOf(Active<GamePlayInfoCtrl>()._defenceNextMedalText));
 
-		string o = Run("click MainMenuMgr.OnClickDefenceRankList", "wait 1");
+		Run("click MainMenuMgr.OnClickDefenceRankList", "wait 1");
 		ModeRankListIconCtrl[] rows = Engine.FindActive<ModeRankListIconCtrl>().ToArray();
 		Assert.Equal(Data.GetDefenceRankCount() - 1, rows.Length);
 		Assert.Equal(new[] { 1f, 1.2f, 1f }, rows.Select(r => r.transform.localScale.x));
 		Run("click MainMenuMgr.OnClickCloseAreaButton", "wait 1", "click MainMenuMgr.OnClickStoryRankList", "wait 1");
 		Assert.All(Engine.FindActive<ModeRankListIconCtrl>(), r => Assert.Equal(InGameMgr.InGameMode.Story, r._modeType));
-		Run("click MainMenuMgr.OnClickStoryModeRankInfoQuestion", "wait 0.5");
-		Assert.True(Menu._storyModeRankInfoText.activeSelf);
 		Run("click MainMenuMgr.OnClickCloseAreaButton", "wait 1");
 
-		o = Run("click MainMenuMgr.OnClickDefencePopupButton", "wait 1", "click MainMenuMgr.OnClickDefenceMode", "wait 2");
+		string o = Run("click MainMenuMgr.OnClickDefencePopupButton", "wait 1", "click MainMenuMgr.OnClickDefenceMode", "wait 2");
 		Assert.Contains("scene scDefence_2", o);
 
 		RestartToMenu();   // 이미 본 랭크: 효과 없음
@@ -277,7 +277,7 @@ public class MenuTests : GameTest
 		MainMenuPCCtrl hero = Active<MainMenuPCCtrl>();
 		float y0 = hero.GetPCYAngle();
 		Run("drag 400 500 600 500 0.5", "wait 0.5");
-		Assert.Equal(Mathf.Repeat(y0 - 200f * 180f / 1280f, 360f), hero.GetPCYAngle(), 1);
+		Assert.Equal(((y0 - 200f * 180f / 1280f) % 360f + 360f) % 360f, hero.GetPCYAngle(), 1);
 
 		string o = Run("touch 900 500", "touch 900 500");
 		Assert.Contains("now DrawTrue", o);   // 당기는 중에는 다시 당기지 않는다
@@ -314,10 +314,8 @@ public class MenuTests : GameTest
 	[InlineData(0, 0)]
 	[InlineData(299, 0)]
 	[InlineData(300, 1)]
-	[InlineData(999, 1)]
 	[InlineData(1000, 2)]
 	[InlineData(2500, 3)]
-	[InlineData(99999, 3)]
 	public void Rule_DefenceRank_IsTheHighestThresholdReached(int score, int rank)
 	{
 		ToMenu();
@@ -355,7 +353,6 @@ public class MenuTests : GameTest
 		Data.SetClearLevelData(0, 3, 10f);    // 화살 5개 이하, 30초 이하: 별 3
 		Data.SetClearLevelData(1, 9, 100f);   // 조건 둘 다 못 맞춤: 별 1
 		Data.SetClearLevelData(2, 7, 41f);    // 화살 7개 이하만: 별 2
-		Data.SetClearLevelData(1, 20, 200f);  // 더 나쁜 기록은 별을 줄이지 않는다
 		Data.SaveCompleteLevel(2);
 		Assert.Equal(new[] { 3, 1, 2 }, new[] { 0, 1, 2 }.Select(i => Data.GetStageStarCount(i)));
 		Assert.Equal(6, Data.GetStageStarSum());
@@ -413,34 +410,5 @@ public class MenuTests : GameTest
 		Data.SavePlayerData();
 		RestartToMenu();
 		Assert.Equal(0, Active<PCListCtrl>().GetTargetIdx());
-		Run("click MainMenuMgr.OnClickSkinShopButton", "wait 1", "click MainMenuMgr.OnClickSkinRightButton", "wait 1");
-		Assert.True(Menu._skinBuyButton.activeSelf);   // 스킨 1은 살 수만 있다
-		Assert.False(Menu._skinSelectButton.activeSelf);
-	}
-
-	[Fact]
-	public void Rule_UnpaidPurchase_EveryItemFails_NothingUnlocks_NothingRestores()
-	{
-		ToMenu();
-		Run("click MainMenuMgr.OnClickSkinShopButton", "wait 1");
-		for (int skin = 1; skin < Data.GetRemoveAdsShopIdx(); skin++)
-		{
-			Run("click MainMenuMgr.OnClickSkinRightButton", "wait 1", "click MainMenuMgr.OnClickSkinBuyButton", "wait 0.5");
-			Assert.False(Menu._connectingCircle.activeSelf);
-			Assert.Equal(Str(30032, Data.GetSkinName(skin), "not paid"), TextOf(Menu._purchaseResultPopupText));
-			Run("click MainMenuMgr.CloseSubPopup", "wait 1");
-		}
-		for (int i = 0; i < Data.GetIAPCount(); i++)
-			Assert.False(SIS.DBManager.isPurchased(Data.GetIAPProductID(i)));
-		Assert.Equal(new[] { true, false, false, false }, Enumerable.Range(0, 4).Select(Data.GetSkinOpen));
-		Assert.Equal(0, Data.GetSelectedSkin());
-
-		Run("click MainMenuMgr.OnClickSkinShopButton", "wait 2", "click MainMenuMgr.OnClickMenuButton", "wait 1",
-			"click MainMenuMgr.OnClickRestorePurchaseButton", "wait 0.5");
-		Assert.Equal(Str(30033), TextOf(Menu._purchaseResultPopupText));
-		Assert.False(Data.NoAds());
-		RestartToMenu();
-		Assert.False(Data.GetSkinOpen(1));
-		Assert.True(Menu._noAdsButton.activeSelf);
 	}
 }

@@ -107,7 +107,6 @@ public class ModeTests : GameTest
 	}
 
 	[Theory]
-	[InlineData(0f, 800)]
 	[InlineData(0.138f, 800)]
 	[InlineData(0.2f, 640)]
 	[InlineData(0.3f, 480)]

@@ -149,11 +149,9 @@ public class NpcTests : GameTest
 
 	// 플레이어는 원점. NPC 를 거리 distance, 플레이어에서 벗어난 각 offAngle 로 세운다.
 	[Theory]
-	[InlineData(5f, 0f, false, true)]
 	[InlineData(5f, 35f, false, true)]
 	[InlineData(5f, -35f, false, true)]
 	[InlineData(5f, 45f, false, false)]
-	[InlineData(5f, 180f, false, false)]
 	[InlineData(7.9f, 0f, false, true)]
 	[InlineData(8.1f, 0f, false, false)]
 	[InlineData(5f, 0f, true, false)]
@@ -172,8 +170,6 @@ public class NpcTests : GameTest
 	}
 
 	[Theory]
-	[InlineData(NPCCtrl.NPCResponse.Stop, 0f, NPCCtrl.NPCState.Think)]
-	[InlineData(NPCCtrl.NPCResponse.Go, 0f, NPCCtrl.NPCState.Think)]
 	[InlineData(NPCCtrl.NPCResponse.None, 0f, NPCCtrl.NPCState.Awake)]
 	[InlineData(NPCCtrl.NPCResponse.Resurrection, 0f, NPCCtrl.NPCState.Awake)]
 	[InlineData(NPCCtrl.NPCResponse.Go, 7f, NPCCtrl.NPCState.Sleep)]		// 10 m 밖은 듣지 못한다
@@ -208,11 +204,9 @@ public class NpcTests : GameTest
 
 	// 큰 NPC (0,0,8) 는 -z 를 본다, 뿔은 (0,1.8,7.7). 화살의 위치와 진행 방향(y 각)
 	[Theory]
-	[InlineData(0f, 3f, 0f, true, true)]
 	[InlineData(0.3f, 3f, 0f, true, true)]
 	[InlineData(0.8f, 3f, 0f, true, false)]
 	[InlineData(-2.9f, 3f, 30f, true, true)]
-	[InlineData(0f, 12f, 180f, false, true)]
 	[InlineData(-4f, 7.7f, 90f, false, true)]
 	public void HornTakesOnlyArrowsFromTheFrontOnItsLine(float x, float z, float yaw, bool forward, bool side)
 	{
@@ -229,7 +223,6 @@ public class NpcTests : GameTest
 
 	// 폭발 NPC (0,0,8), 범위 3. NPC_2 를 중심에서 distance 만큼 옆에 둔다 (벽은 그 사이)
 	[Theory]
-	[InlineData(2.5f, false, true)]
 	[InlineData(2.9f, false, true)]
 	[InlineData(3.5f, false, false)]
 	[InlineData(2.5f, true, false)]

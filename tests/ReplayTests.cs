@@ -137,7 +137,7 @@ public class ReplayTests : GameTest
 		{
 			Assert.Equal((live[i].Arrows, live[i].Npcs), (replay[i].Arrows, replay[i].Npcs));
 			Assert.InRange(replay[i].Time - live[i].Time, -0.1f, 0.1f);
-			Assert.InRange(Mathf.DeltaAngle(replay[i].Yaw, live[i].Yaw), -1f, 1f);
+			Assert.InRange((live[i].Yaw - replay[i].Yaw + 540f) % 360f - 180f, -1f, 1f);
 		}
 		Assert.Equal(InGameUIMgr.InGamePopupType.Success, (InGameUIMgr.InGamePopupType)Field(ui, "_popupType"));
 		Assert.False(Active(ui, "_nextButton"));

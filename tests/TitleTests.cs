@@ -85,4 +85,40 @@ public class TitleTests : GameTest
 		Assert.Equal(0, old._arrLevelPlayData[1]._nUseArrowCount.GetValue());
 		Assert.False(old.GetIsFirstRun());
 	}
+
+	[Fact]
+	public void Fader_RunsItsQueueInOrder_AcrossSceneLoads()
+	{
+		Run("wait 1");
+		Fader.Instance.Pause(1f).FadeIn(1f).LoadLevel("scCartoon").FadeOut(1f).LoadLevel("scMainMenu");
+		Assert.DoesNotContain("scene sc", Run("wait 1.8"));
+		Assert.Contains("scene scCartoon", Run("wait 0.5"));
+		Assert.DoesNotContain("scene sc", Run("wait 0.5"));   // 새 씬에서 걷힘이 끝나야 다음 로드
+		Assert.Contains("scene scMainMenu", Run("wait 0.6"));
+	}
+
+	[Fact]
+	public void UIMovingCtrl_EndNoticesFireOnceAtTheEnd_RemovedOnesNoMore()
+	{
+		Run("wait 1");
+		UIMovingCtrl ctrl = new GameObject("Moving", typeof(RectTransform)).AddComponent<UIMovingCtrl>();
+		ctrl._positionList = new[] { Vector3.zero, new Vector3(100f, 0f, 0f) };
+		int scaled = 0, moved = 0;
+		UIMovingCtrl.NoticeScaleEnd onScale = () => scaled++;
+		ctrl.AddNoticeScaleEnd(onScale);
+		ctrl.AddNoticeMovingEnd(() => moved++);
+		ctrl.StartScale(1, 0f, 0f, 0f);
+		ctrl.StartMove(1, 0.5f, 0f, 0f);
+		Run("wait 0.6");
+		Assert.Equal((1, 0), (scaled, moved));   // 크기 0.4초는 끝, 이동은 0.5초 기다린 뒤 0.5초
+		Run("wait 1");
+		Assert.Equal((1, 1), (scaled, moved));
+		Assert.Equal(new Vector3(100f, 0f, 0f), ((RectTransform)ctrl.transform).anchoredPosition3D);
+
+		ctrl.DeleteNoticeScaleEnd(onScale);
+		ctrl.StartScale(0, 0f, 0f, 0f);
+		Run("wait 1");
+		Assert.Equal(1, scaled);
+		Assert.Equal(0, ctrl.GetCurrentScaleIdx());
+	}
 }

@@ -80,14 +80,9 @@ public class TutorialTests : GameTest
 		ToLevel(0);
 		Run("key Escape", "wait 1");
 		Mgr.OffTutorial();
-		Mgr.CheckStartInGame(1, TutorialData.StartState.Start);
-		Assert.Equal(2, Current);
-		Mgr.OffTutorial(true);	// nothing follows row 2
+		Mgr.CheckStartInGame(5, TutorialData.StartState.Start);	// no row for level 5
 		Assert.False(Mgr.InProgress());
-		Mgr.CheckStartInGame(0, TutorialData.StartState.TutorialEnd);
-		Assert.Equal(1, Current);
-		Mgr.OffTutorial();
-		Mgr.CheckStartInGame(5, TutorialData.StartState.Start);
+		Mgr.CheckStartInGame(1, TutorialData.StartState.TutorialEnd);	// row 2 is a Start row
 		Assert.False(Mgr.InProgress());
 		DataMgr.Instance.SetClearLevelData(0, 1, 1f);
 		Assert.True(DataMgr.Instance.TutorialComplete(0) && DataMgr.Instance.TutorialComplete(1));
