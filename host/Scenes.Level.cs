@@ -203,7 +203,10 @@ public static partial class Scenes
 
 		NPCCtrl ctrl = npc.AddComponent<NPCCtrl>();
 		ctrl._headModel = Obj("_headModel", npc, new Vector3(0f, 1.6f, 0f));
-		ctrl._headModel.AddComponent<Rigidbody>();
+		// 관절이 없으니 무거운 머리가 몸에 붙은 관절을 대신한다 (부활 위치는 머리와 두 발의 가운데)
+		Rigidbody head = ctrl._headModel.AddComponent<Rigidbody>();
+		head.mass = 1000f;
+		head.useGravity = false;
 		return ctrl;
 	}
 }

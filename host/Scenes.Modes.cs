@@ -43,10 +43,6 @@ public static partial class Scenes
 	static GameObject BuildMobPrefab(DefenceMgr.DefenceMobType type)
 	{
 		NPCCtrl npc = BuildNPC(Engine.Prefab("Mob_" + type), "Mob_" + type, Vector3.zero, 0f);
-		// 관절 없는 머리가 날아가거나 떨어지지 않게 (몹은 재사용되고, 부활 위치는 머리와 두 발의 가운데)
-		Rigidbody head = npc._headModel.GetComponent<Rigidbody>();
-		head.mass = 1000f;
-		head.useGravity = false;
 		switch (type)
 		{
 			case DefenceMgr.DefenceMobType.Small:

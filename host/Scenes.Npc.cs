@@ -48,8 +48,6 @@ public static partial class Scenes
 			break;
 		case 5:
 			npc[0].transform.position = new Vector3(-3f, 0f, 8f);
-			// 관절 없는 머리가 날아가지 않게 (부활 위치는 머리와 두 발의 가운데)
-			npc[0]._headModel.GetComponent<Rigidbody>().mass = 1000f;
 			npc[1]._npcLookType = NPCCtrl.NPCLookType.Leader;
 			npc[1]._npcResponse = NPCCtrl.NPCResponse.Resurrection;
 			npc[1]._startState = NPCCtrl.NPCState.Awake;
