@@ -3,7 +3,7 @@
 //   BuildInGameCore(mode)  camera, light, ground, player, empty _npcGroup, InGameMgr (mode), InGameUIMgr; returns InGameMgr
 //   BuildPlayer(hide, fire) "Player" (PlayerCtrl, Animator with the PlayerState_* graph, bow, arrow prefab) under "PC"
 //   BuildNPC(group, name, position, yAngle)  a standing NPC (NPCCtrl, Animator, NavMeshAgent, collider + relay, sight)
-//   AddLevelLayout(level, npcGroup)  per-level hook (NPC issue): called after the two default NPCs are placed
+//   AddLevelLayout(level, npcGroup)  per-level hook: called after the two default NPCs are placed
 using System;
 using UnityEngine;
 using UnityEngine.AI;

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's scene components beside the core: Camera, Light, AudioSource, ParticleSystem, Renderer,
 // LineRenderer, Gizmos, Rigidbody, Collider/BoxCollider/SphereCollider, Collision, Physics, RaycastHit, LayerMask,
 // Animator (+ a small state graph), AnimatorStateInfo, ScriptableObject, StateMachineBehaviour, RectTransformUtility.
-// Plain state, except the rules DESIGN.md gives for physics, raycasts and the animator graph. Runtime state is
+// Plain state, except the rules kept for physics, raycasts and the animator graph. Runtime state is
 // [NonSerialized] so that Instantiate does not copy it.
 //
 // ---- Animator state graph (for scene stand-ins; with no states the Animator only keeps its parameters) ----

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine core (UnityEngine): objects, hierarchy and lifecycle, coroutines, scenes,
-// vector maths, time, input, saved data and resources, plus the host-facing class Engine (see spec ENGINE.md).
+// vector maths, time, input, saved data and resources, plus the host-facing class Engine.
 // Nothing is drawn; the frame loop runs in fixed 1/30 s steps without a wall clock.
 using System;
 using System.Collections;

@@ -5,7 +5,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Story level jobs (issue 4), each from the host's start: title -> (first run: blood popup, cartoon) -> menu -> level.
+// Story level jobs, each from the host's start: title -> (first run: blood popup, cartoon) -> menu -> level.
 // Levels 0, 7, 8 and 9 keep the default layout: NPC_0 at (0,0,8) and NPC_1 at (0,0,12), straight ahead of the player.
 public class LevelTests : GameTest
 {

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Main menu jobs (issue 3), each from the host's start: title -> (first run: blood popup -> cartoon) -> scMainMenu.
+// Main menu jobs, each from the host's start: title -> (first run: blood popup -> cartoon) -> scMainMenu.
 public class MenuTests : GameTest
 {
 	// First run: title, blood colour popup, cartoon, then the menu.

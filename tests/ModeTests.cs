@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Defence mode and target range (issue 6), from the host's start: title -> cartoon -> menu -> mode scene.
+// Defence mode and target range, from the host's start: title -> cartoon -> menu -> mode scene.
 public class ModeTests : GameTest
 {
 	void ToMenu()

@@ -7,7 +7,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Replay jobs (issue 7), from the host's start: clear level 1 (index 0), the menu's replay page lists the run, a tap plays it back.
+// Replay jobs, from the host's start: clear level 1 (index 0), the menu's replay page lists the run, a tap plays it back.
 // Level 0 keeps the default layout: NPC_0 at (0,0,8) and NPC_1 at (0,0,12), straight ahead; its first start in a run shows a tutorial (Escape = OK).
 public class ReplayTests : GameTest
 {

@@ -3,7 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Tutorial in the first levels (issue 8), from the host's start. Table rows: 0 = level 0, pause, OK button;
+// Tutorial in the first levels, from the host's start. Table rows: 0 = level 0, pause, OK button;
 // 1 = after row 0, touch guide, ends with the first draw; 2 = level 1, pause, screen tap.
 public class TutorialTests : GameTest
 {
