@@ -3,7 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// NPC jobs, each from the host's start through the level layouts of host/Scenes.Npc.cs, then the AI's rules.
+// NPC jobs, each from the host's start through the level layouts of host/Scenes.cs, then the AI's rules.
 public class NpcTests : GameTest
 {
 	// First run to the menu, levels before `level` marked cleared (no skills opened: one arrow per shot), level started.
