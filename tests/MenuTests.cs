@@ -70,24 +70,25 @@ public class MenuTests : GameTest
 	}
 
 	[Fact]
-	public void Job2_SkillPage_ChoiceClearsOthersOnItsLine_SavedOnClose()
+	public void Job2_SkillPage_ChoiceClearsOthersOnItsLine_ShowsItsText_SavedAndPlayed()
 	{
 		ToMenu();
-		ClearLevels(6);
+		ClearLevels(8);
 		RestartToMenu();
 		Assert.True(Menu._newSelectSkillArrow.activeSelf);
 
 		Run("click MainMenuMgr.OnClickSkillPageOpenButton", "wait 1");
-		// 선택 토글: 레벨 6 줄 (관통, 멀티샷), 레벨 8 줄 (세밀 조준, 휘는 화살)
-		Toggle penetrate = Active<Toggle>(1), multiShot = Active<Toggle>(2);
-		Run("click Toggle#1.set_isOn true", "wait 0.2");
+		// 선택 토글: 레벨 6 줄 (관통 #0, 멀티샷 #2), 레벨 8 줄 (집중 #1, 멀티샷 #3); 고른 레벨의 설명이 뜬다
+		Toggle penetrate = Active<Toggle>(0), multiShot = Active<Toggle>(2);
+		Assert.Contains(Str(20006, 3, 1), Run("click Toggle#0.set_isOn true", "wait 0.2", "show"));
 		Assert.True(Data.IsSelectedSkill((int)InGameMgr.SkillType.Penetrate, 6));
-		Run("click Toggle#2.set_isOn true", "wait 0.2");
+		Assert.Contains(Str(20004, 4), Run("click Toggle#2.set_isOn true", "wait 0.2", "show"));
 		Assert.False(penetrate.isOn);
 		Assert.False(Data.IsSelectedSkill((int)InGameMgr.SkillType.Penetrate, 6));
 		Assert.True(Data.IsSelectedSkill((int)InGameMgr.SkillType.MultiShot, 6));
-		Assert.Contains(Str(20004, Data.GetSkillMultiShotCount()), Run("show"));
-		Run("click Toggle#1.set_isOn true", "wait 0.2");   // 다시 바꿔도 된다
+		Assert.Contains(Str(20002, 9, 20), Run("click Toggle#1.set_isOn true", "wait 0.2", "show"));
+		Assert.Contains(Str(20004, 6), Run("click Toggle#3.set_isOn true", "wait 0.2", "show"));
+		Run("click Toggle#0.set_isOn true", "wait 0.2");   // 다시 바꿔도 된다
 		Assert.False(multiShot.isOn);
 		Assert.True(Data.IsSelectedSkill((int)InGameMgr.SkillType.Penetrate, 6));
 
@@ -97,6 +98,9 @@ public class MenuTests : GameTest
 		RestartToMenu();
 		Assert.True(Data.IsSelectedSkill((int)InGameMgr.SkillType.Penetrate, 6));
 		Assert.Equal(1, Data.GetSkillLevel(InGameMgr.SkillType.Penetrate));
+		// 멀티샷은 레벨 3 과 8 의 두 단계: 한 발에 화살 1 + 4
+		Run("click MainMenuMgr.GoInGame 9 false New", "wait 3", "stick 0 -0.5", "wait 0.1", "stick 0 -1", "wait 1.2", "stick up", "wait 0.1");
+		Assert.Equal(5, Engine.FindActive<ArrowCtrl>().Count());
 	}
 
 	[Fact]
