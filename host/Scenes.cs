@@ -156,6 +156,17 @@ public static class Scenes
 		return list;
 	}
 
+	// 스킨 수: IAP 표의 줄에서 광고 제거 줄을 뺀 만큼
+	static int SkinCount()
+	{
+		DataMgr data = DataMgr.Instance;
+		int skinCount = 0;
+		for (int i = 0; i < data.GetIAPCount(); i++)
+			if (i != data.GetRemoveAdsShopIdx())
+				skinCount++;
+		return skinCount;
+	}
+
 	static GameObject MenuControl<T>(GameObject go, MonoBehaviour target, string method) where T : Selectable
 	{
 		MenuValueChanged relay = go.AddComponent<MenuValueChanged>();
@@ -193,10 +204,7 @@ public static class Scenes
 		skillIcons._iconSpriteArr_BentShot = skillArr[(int)InGameMgr.SkillType.BentShot];
 
 		// 3D 캐릭터: 스킨마다 프리팹 하나 (IAP 표의 줄 = 스킨, 광고 제거 줄 제외), 템플릿 캐릭터, 터치 패널
-		int skinCount = 0;
-		for (int i = 0; i < data.GetIAPCount(); i++)
-			if (i != data.GetRemoveAdsShopIdx())
-				skinCount++;
+		int skinCount = SkinCount();
 		GameObject skinListPrefab = Engine.Prefab("MenuPCSkinListMgr");
 		PCSkinListMgr skinList = skinListPrefab.AddComponent<PCSkinListMgr>();
 		skinList._mainMenuPCPrefabs = new GameObject[skinCount];
@@ -289,6 +297,11 @@ public static class Scenes
 		info._skillIconListPrefab = skillIcons.gameObject;
 		info._defenceNextMedal = MenuMedal(info, "_defenceNextMedal", medalIcons).gameObject;
 		info._storyNextMedal = MenuMedal(info, "_storyNextMedal", medalIcons).gameObject;
+		// 최고 메달 문구는 각 모드의 메달 패널 안에 있다
+		info._defenceNextMedalCenter = Child(info, "_defenceNextMedalCenter");
+		info._defenceHighestMedalText = MenuLangText(info._defenceNextMedalCenter, "_defenceHighestMedalText", 30018);
+		info._storyMedalInfo = Child(info, "_storyMedalInfo");
+		info._storyHighestMedalText = MenuLangText(info._storyMedalInfo, "_storyHighestMedalText", 30018);
 		mgr._gamePlayInfoCtrlObject = info.gameObject;
 	}
 
@@ -314,7 +327,7 @@ public static class Scenes
 
 	// Story level scenes (one per row of the level table, named by its sceneName column) and scEnding.
 	// The builders below are shared: defence/target, NPC layouts, replays and the tutorial reuse them.
-	//   BuildInGameCore(mode)  camera, light, ground, player, empty _npcGroup, InGameMgr (mode), InGameUIMgr; returns InGameMgr
+	//   BuildInGameCore(mode)  camera, light, ground, player, empty _npcGroup, InGameMgr (mode, in-game skin list), InGameUIMgr; returns InGameMgr
 	//   BuildPlayer(hide, fire) "Player" (PlayerCtrl, Animator with the PlayerState_* graph, bow, arrow prefab) under "PC"
 	//   BuildNPC(group, name, position, yAngle)  a standing NPC (NPCCtrl, Animator, NavMeshAgent, collider + relay, sight)
 	//   AddLevelLayout(level, npcGroup)  per-level layouts: called after the two default NPCs are placed
@@ -368,10 +381,16 @@ public static class Scenes
 		groundCollider.size = new Vector3(100f, 0.1f, 100f);
 		groundCollider.center = new Vector3(0f, -0.05f, 0f);
 
-		BuildPlayer(PlayerHidePosition, PlayerFirePosition);
+		PlayerCtrl player = BuildPlayer(PlayerHidePosition, PlayerFirePosition);
 
 		InGameMgr mgr = new GameObject("InGameMgr").AddComponent<InGameMgr>();
 		mgr._eInGameMode = mode;
+		// 스킨마다 게임 속 플레이어 하나 (고른 스킨이 0 이 아니면 씬의 Player 대신 생성된다)
+		PCSkinListMgr skinList = Engine.Prefab("InGamePCSkinListMgr").AddComponent<PCSkinListMgr>();
+		skinList._inGamePCPrefabs = new GameObject[SkinCount()];
+		for (int i = 0; i < skinList._inGamePCPrefabs.Length; i++)
+			skinList._inGamePCPrefabs[i] = BuildPlayerBody(Engine.Prefab("InGamePC_" + i), player._arrow).gameObject;
+		mgr._playerSkinList = skinList.gameObject;
 		mgr._npcGroup = new GameObject("_npcGroup");
 		mgr._lightObject = light;
 
@@ -385,6 +404,9 @@ public static class Scenes
 		ui.gameObject.AddComponent<CanvasScaler>();
 		ui._arrowJoystick = Child(ui, "_arrowJoystick");
 		ui._arrowJoystick.AddComponent<ArrowJoystickCtrl>();
+		// 옵션 하위 팝업은 닫힌 채로 (옵션 버튼이 열며 설정을 맞춘다)
+		ui._optionSubPopup = Child(ui, "_optionSubPopup", false);
+		ui._optionSubPopup.AddComponent<UIMovingCtrl>();
 
 		// 스킬 레벨별 아이콘 (스킬 테이블의 레벨 수만큼)
 		DataMgr data = DataMgr.Instance;
@@ -418,7 +440,16 @@ public static class Scenes
 	{
 		// 스킨은 Player 의 부모 아래에 생성된다
 		GameObject pcRoot = new GameObject("PC");
-		GameObject player = Obj("Player", pcRoot, hidePosition);
+		PlayerCtrl pc = BuildPlayerBody(Obj("Player", pcRoot, hidePosition), BuildArrowPrefab());
+		pc._hidePosition = Obj("_hidePosition", pcRoot, hidePosition);
+		pc._firePosition = Obj("_firePosition", pcRoot, firePosition);
+		pc._outPosition = Obj("_outPosition", pcRoot, hidePosition + (hidePosition - firePosition).normalized * 5f);
+		return pc;
+	}
+
+	// 플레이어 몸: 충돌체, 길찾기, 애니메이터, PlayerCtrl 과 손, 활, 궤적 (스킨마다의 플레이어도 이렇게 만든다)
+	static PlayerCtrl BuildPlayerBody(GameObject player, GameObject arrow)
+	{
 		player.tag = "Player";
 		BoxCollider body = player.AddComponent<BoxCollider>();
 		body.size = new Vector3(0.6f, 1.8f, 0.6f);
@@ -427,9 +458,6 @@ public static class Scenes
 		BuildPlayerAnimator(player.AddComponent<Animator>());
 
 		PlayerCtrl pc = player.AddComponent<PlayerCtrl>();
-		pc._hidePosition = Obj("_hidePosition", pcRoot, hidePosition);
-		pc._firePosition = Obj("_firePosition", pcRoot, firePosition);
-		pc._outPosition = Obj("_outPosition", pcRoot, hidePosition + (hidePosition - firePosition).normalized * 5f);
 		pc._shotPoint = Obj("_shotPoint", player, new Vector3(0f, 1.3f, 0.6f));
 		pc._trajectoryLine = Obj("_trajectoryLine", pc._shotPoint, Vector3.zero);
 		pc._trajectoryLine.AddComponent<LineRenderer>().positionCount = 30;
@@ -437,7 +465,7 @@ public static class Scenes
 		pc._inHandBow = Obj("_inHandBow", player, new Vector3(-0.2f, 1.3f, 0.5f));
 		pc._inHandBow.AddComponent<BowCtrl>();
 		pc._inBoxArrows = new GameObject[5];
-		pc._arrow = BuildArrowPrefab();
+		pc._arrow = arrow;
 		return pc;
 	}
 

@@ -101,6 +101,19 @@ public class LevelTests : GameTest
 	}
 
 	[Fact]
+	public void SelectedSkinPlaysTheLevel()
+	{
+		ToLevel(0);
+		Run("click InGameUIMgr.OnClickEXITButton", "wait 3");
+		DataMgr.Instance.AddSkinOpen(1);   // 스토어 대신 테스트가 스킨을 연다
+		DataMgr.Instance.SetSelectedSkinIdx(1);
+		ToLevel(7, 6);
+		Assert.Equal("InGamePC_1(Clone)", Player.name);
+		Run(Shot(0, -1));
+		Assert.Equal(InGameMgr.InGameState.Complete, Game.GetInGameState());
+	}
+
+	[Fact]
 	public void PenetrateAndMultiShot()
 	{
 		ToLevel(7, 6);
@@ -205,9 +218,17 @@ public class LevelTests : GameTest
 	public void PauseResumeAndOptions()
 	{
 		ToLevel(0);
-		Run("click InGameUIMgr.OnClickMenuButton", "wait 1");
+		// 뒤로 키: 멈춘 뒤 두 번째에 다시 간다 (옵션 하위 팝업은 닫혀 있다)
+		Run("key Escape", "wait 2");
 		Assert.True(Game.GetPause());
 		float time = Game.GetPlayTime();
+		Run("key Escape", "wait 2");
+		Assert.False(Game.GetPause());
+		Assert.True(Game.GetPlayTime() > time + 1f);
+
+		Run("click InGameUIMgr.OnClickMenuButton", "wait 1");
+		Assert.True(Game.GetPause());
+		time = Game.GetPlayTime();
 		string show = Run("wait 2", "show");
 		Assert.Equal(time, Game.GetPlayTime());
 		Assert.Contains("_menuHaveArrowCount: " + (10 - DataMgr.Instance.GetStageStarConditionUseArrowCount(0)), show);
@@ -219,11 +240,6 @@ public class LevelTests : GameTest
 		Assert.False(Game.GetPause());
 		Run("wait 1");
 		Assert.True(Game.GetPlayTime() > time + 0.5f);
-
-		Run("key Escape", "wait 1");
-		Assert.True(Game.GetPause());
-		Run("key Escape", "wait 1");
-		Assert.False(Game.GetPause());
 
 		Restart("wait 2", "click TitleMgr.OnTouchScreen", "wait 4");
 		Assert.Equal(!bgm, DataMgr.Instance.GetBGMFlag());

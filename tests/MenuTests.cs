@@ -256,6 +256,18 @@ public class MenuTests : GameTest
 	}
 
 	[Fact]
+	public void Job7_HighestMedals_SayTheyAreTheHighest()
+	{
+		ToMenu();
+		ClearLevels(Data.GetMaxLevel(), 1, 1f);
+		Data.SetDefenceLevelBestScore(0, Data.GetDefenceRankScore(Data.GetDefenceRankCount() - 1));
+		Data.SaveCompleteLevel(-1);
+		string show = RestartToMenu() + Run("show");
+		Assert.Contains("_storyMedalInfo/_storyHighestMedalText: " + Str(30018), show);
+		Assert.Contains("_defenceNextMedalCenter/_defenceHighestMedalText: " + Str(30018), show);
+	}
+
+	[Fact]
 	public void Job8_GooglePlayBoards_NotSignedIn_Links_Credits()
 	{
 		ToMenu();
