@@ -149,10 +149,11 @@ public static class Scenes
 		list._buttonGab = gap;
 		list._upDownGab = gap;
 		list._buttonPrefab = buttonPrefab;
-		scrollRect.AddComponent<MyScrollRect>();
+		MyScrollRect view = scrollRect.AddComponent<MyScrollRect>();
 		list._scrollRect = scrollRect;
 		RectTransform srt = scrollRect.GetComponent<RectTransform>();
 		list._contentView = MenuRect(Child(scrollRect.transform, "Content"), srt.position.x, srt.position.y, srt.sizeDelta.x, srt.sizeDelta.y);
+		view.content = list._contentView.GetComponent<RectTransform>();
 		return list;
 	}
 

@@ -1,7 +1,7 @@
 // Stand-in for Unity's UI components (UnityEngine.UI, with UIBehaviour of UnityEngine.EventSystems):
 // Graphic, MaskableGraphic, Image, Text, Selectable, Slider, Toggle, ScrollRect, CanvasScaler keep their state;
-// nothing draws and no UI event is raised. They are MonoBehaviours as in Unity, so Instantiate copies their
-// [SerializeField] state.
+// nothing draws and no UI event is raised; a ScrollRect alone follows a touch drag with its content. They are
+// MonoBehaviours as in Unity, so Instantiate copies their [SerializeField] state.
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -81,8 +81,13 @@ namespace UnityEngine.UI
 
 	public class ScrollRect : UIBehaviour
 	{
+		[SerializeField] RectTransform m_Content;
 		[SerializeField] bool m_Horizontal = true;
 		[SerializeField] bool m_Vertical = true;
+		bool m_Dragging;
+		Vector2 m_LastPoint;
+
+		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
 
 		public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
 
@@ -90,6 +95,31 @@ namespace UnityEngine.UI
 
 		public virtual void StopMovement()
 		{
+		}
+
+		// The drag the event system hands a scroll view: a touch that begins over the view moves the content with the
+		// finger along the enabled axes. The content starts with its top-left on the view's, so it moves left (x) and up
+		// (y) by at most how much larger than the view it is.
+		void Update()
+		{
+			if (m_Content == null || Input.touchCount == 0)
+				return;
+			Touch touch = Input.GetTouch(0);
+			RectTransform view = GetComponent<RectTransform>();
+			if (touch.phase == TouchPhase.Began)
+				m_Dragging = RectTransformUtility.RectangleContainsScreenPoint(view, touch.position, null);
+			else if (m_Dragging)
+			{
+				Vector3 pos = m_Content.anchoredPosition3D;
+				if (m_Horizontal)
+					pos.x = Mathf.Clamp(pos.x + touch.position.x - m_LastPoint.x, Math.Min(0f, view.rect.width - m_Content.rect.width), 0f);
+				if (m_Vertical)
+					pos.y = Mathf.Clamp(pos.y + touch.position.y - m_LastPoint.y, 0f, Math.Max(0f, m_Content.rect.height - view.rect.height));
+				m_Content.anchoredPosition3D = pos;
+			}
+			m_LastPoint = touch.position;
+			if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
+				m_Dragging = false;
 		}
 	}
 

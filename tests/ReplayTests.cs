@@ -61,6 +61,17 @@ public class ReplayTests : GameTest
 		return events;
 	}
 
+	// levels 0..last cleared as if played, with the skills they open
+	static void MarkCleared(int last)
+	{
+		for (int l = 0; l <= last; l++)
+		{
+			DataMgr.Instance.SetClearLevelData(l, 1, 1f);
+			DataMgr.Instance.SaveCompleteLevel(l);
+		}
+		DataMgr.Instance.CheckSkillLevel();
+	}
+
 	static InGameMgr Game => InGameMgr.instance;
 	static PlayerCtrl Player => Engine.FindActive<PlayerCtrl>().First();
 	static ReplayDataMgr Replays => DataMgr.Instance._replayDataMgr;
@@ -152,12 +163,7 @@ public class ReplayTests : GameTest
 	{
 		StartLevel0(true);
 		Run("click InGameUIMgr.OnClickEXITButton", "wait 4");
-		for (int l = 0; l <= 6; l++)
-		{
-			DataMgr.Instance.SetClearLevelData(l, 1, 1f);
-			DataMgr.Instance.SaveCompleteLevel(l);
-		}
-		DataMgr.Instance.CheckSkillLevel();
+		MarkCleared(6);
 		Run("click MainMenuMgr.GoInGame 7 false New", "wait 4");
 		List<Ev> live = Watch(new[] { "wait 0.5", "click InGameUIMgr.OnClickMultiShot" }, Shot(0, -1, 4f));
 		Assert.Equal(InGameMgr.InGameState.Complete, Game.GetInGameState());
@@ -170,6 +176,35 @@ public class ReplayTests : GameTest
 		Assert.True(Game.GetSkillActive(InGameMgr.SkillType.Penetrate));
 		Assert.Equal(live.Select(e => (e.Arrows, e.Npcs)), replay.Select(e => (e.Arrows, e.Npcs)));
 		Assert.InRange(replay[0].Time - live[0].Time, -0.1f, 0.1f);
+	}
+
+	[Fact]
+	public void ListScrollsToALaterLevelsEntry()
+	{
+		StartLevel0(true);
+		Run("click InGameUIMgr.OnClickEXITButton", "wait 4");
+		MarkCleared(3);
+		Run("click MainMenuMgr.GoInGame 4 false New", "wait 3");
+		List<Ev> live = Watch(Shot(0, -1), Shot(-0.426f, -0.905f, 4f));
+		Assert.Equal(InGameMgr.InGameState.Complete, Game.GetInGameState());
+		Run("click InGameUIMgr.OnClickEXITButton", "wait 4", "click MainMenuMgr.OnClickReplayPageButton", "wait 2");
+		Assert.DoesNotContain(Entries, e => e.GetButtonPositionIdx() == 8);
+
+		// 20 entries of 100 with gaps of 10 in a view of 500: the content moves up to 1710 and back to 0
+		RectTransform content = Engine.FindActive<MyScrollRect>().First().content;
+		Run("drag 640 150 640 2500 1", "wait 0.5");
+		Assert.Equal(1710f, content.anchoredPosition3D.y);
+		Assert.Contains(Entries, e => e.GetButtonPositionIdx() == 19);
+		Run("drag 640 600 640 -2000 1", "wait 0.5");
+		Assert.Equal(0f, content.anchoredPosition3D.y);
+		Assert.Contains(Entries, e => e.GetButtonPositionIdx() == 0);
+
+		Run("drag 640 150 640 450 1", "wait 0.5");
+		int best5 = Entries.FindIndex(e => e.GetButtonPositionIdx() == 8);
+		Assert.Contains("scene scStage_5", Run("click ReplayButton#" + best5 + ".OnClickButton", "wait 2"));
+		List<Ev> replay = Watch(new[] { "wait 10" });
+		Assert.Equal(live.Select(e => (e.Arrows, e.Npcs)), replay.Select(e => (e.Arrows, e.Npcs)));
+		Assert.Equal(InGameMgr.InGameState.Complete, Game.GetInGameState());
 	}
 
 	[Fact]
