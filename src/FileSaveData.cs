@@ -145,6 +145,7 @@ public class FileSaveData
             if (_arrLevelPlayData[i]._nStageState.GetValue() == (int)StageState.NoClear)
             {
                 _levelPlayDataHead._nLastClearLevel.SetValue(i - 1);
+                break;
             }
         }
     }

@@ -109,9 +109,10 @@ public class MyGameCenterMgr : Singleton<MyGameCenterMgr>
                 }
             });
         }
-
-        // Runs immediately, without waiting for the sign-in callback above.
-        PlayGamesPlatform.Instance.ShowLeaderboardUI();
+        else
+        {
+            PlayGamesPlatform.Instance.ShowLeaderboardUI();
+        }
 
     }
 
@@ -149,8 +150,10 @@ public class MyGameCenterMgr : Singleton<MyGameCenterMgr>
                 }
             });
         }
-
-        Social.ShowAchievementsUI();
+        else
+        {
+            Social.ShowAchievementsUI();
+        }
     }
 
     public void CheckAchievementType(AchievementData.AchieveType type, int value1, int value2 = 0)
@@ -190,8 +193,9 @@ public class MyGameCenterMgr : Singleton<MyGameCenterMgr>
                         }
                         break;
                     case AchievementData.AchieveType.KillMob_Distance:
-                        // The opposite direction: the row's value1 must be at least the argument.
-                        if (_acievementData[i].value1.GetValue() >= value1)
+                        // The kill's distance must reach the row's value1: a row of 30 matches 30 or 40,
+                        // but not 20.
+                        if (_acievementData[i].value1.GetValue() <= value1)
                         {
                             RecordAchievement(_acievementData[i].sID, 100);
                         }

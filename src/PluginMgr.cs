@@ -101,7 +101,7 @@ public class PluginMgr : Singleton<PluginMgr>
             PlayFabSettings.TitleId = "YOUR_PLAYFAB_TITLE_ID"; // <- add your Title ID
         }
 
-        LoginWithCustomIDRequest request = new LoginWithCustomIDRequest { CustomId = "GettingStartedGuide", CreateAccount = true };
+        LoginWithCustomIDRequest request = new LoginWithCustomIDRequest { CustomId = SystemInfo.deviceUniqueIdentifier, CreateAccount = true };
         PlayFabClientAPI.LoginWithCustomID(request, this.PFOnLoginSuccess, this.PFOnLoginFailure);
 
     }
@@ -407,6 +407,7 @@ public class PluginMgr : Singleton<PluginMgr>
         {
             case ShowResult.Finished:
                 Debug.Log("The ad was successfully shown.");
+                _NoticeAdRewarded();
                 _NoticeAdClose();
                 break;
             case ShowResult.Skipped:

@@ -200,7 +200,7 @@ public class ReplayDataMgr
     {
         try
         {
-            _fs = new FileStream(_replayDataListFileName, FileMode.OpenOrCreate);
+            _fs = new FileStream(_replayDataListFileName, FileMode.Create);
             DESCryptoServiceProvider cryptic = new DESCryptoServiceProvider();
             cryptic.Key = ASCIIEncoding.ASCII.GetBytes(m_sFileDataEncryptionKey);
             cryptic.IV = ASCIIEncoding.ASCII.GetBytes(m_sFileDataEncryptionKey);
@@ -342,7 +342,7 @@ public class ReplayDataMgr
     {
         try
         {
-            _fs = new FileStream(GetReplayDataFileName(levelIdx, type), FileMode.OpenOrCreate);
+            _fs = new FileStream(GetReplayDataFileName(levelIdx, type), FileMode.Create);
             DESCryptoServiceProvider cryptic = new DESCryptoServiceProvider();
             cryptic.Key = ASCIIEncoding.ASCII.GetBytes(m_sFileDataEncryptionKey);
             cryptic.IV = ASCIIEncoding.ASCII.GetBytes(m_sFileDataEncryptionKey);

@@ -1361,6 +1361,7 @@ namespace UnityEngine
 	{
 		public static string deviceModel { get { return "stand-in"; } }
 		public static string operatingSystem { get { return "stand-in"; } }
+		public static string deviceUniqueIdentifier { get { return Environment.MachineName; } }
 	}
 
 	// Unity's value (the language table stores these codes)

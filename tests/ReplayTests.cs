@@ -222,6 +222,15 @@ public class ReplayTests : GameTest
 		Assert.Equal(best, File.ReadAllBytes(RpFile(0, ReplayDataMgr.SaveType.Best)));
 		Assert.Equal(8, Replays.GetReplayDataInfo(0, ReplayDataMgr.SaveType.Best).haveArrow);
 		Assert.Equal(7, Replays.GetReplayDataInfo(0, ReplayDataMgr.SaveType.New).haveArrow);
+
+		// a shorter run over that longer New leaves a shorter file, not the longer one's tail
+		long longer = new FileInfo(RpFile(0, ReplayDataMgr.SaveType.New)).Length;
+		StartLevel0(false);
+		Run(Hit.Concat(HitLast).ToArray());
+		Run("click InGameUIMgr.OnClickEXITButton", "wait 4");
+		Assert.True(new FileInfo(RpFile(0, ReplayDataMgr.SaveType.New)).Length < longer);
+		Assert.True(Replays.LoadReplayData(0, ReplayDataMgr.SaveType.New));
+		Replays.EndReplay();
 	}
 
 	[Fact]
