@@ -203,7 +203,7 @@ public class PluginMgr : Singleton<PluginMgr>
 			return;
 		}
 
-        if (_interstilialState == AdState.End)
+        if (_interstilialState == AdState.End || _interstilialState == AdState.Failed)
         {
             AdMobDeleteInterstitial();
         }
