@@ -326,7 +326,7 @@ public class ButtonScrollAreaMgr : MonoBehaviour {
             return centerDiff;
         }
         float centerDiffY = _buttonObjectInfo[buttonArrIdx].rt.anchoredPosition3D.y;
-        centerDiffY += _contentViewRT.anchoredPosition3D.y - (_scrollRectRT.rect.height * 0.5f);
+        centerDiffY += _contentViewRT.anchoredPosition3D.y + (_scrollRectRT.rect.height * 0.5f);
         return centerDiffY;
     }
 
@@ -374,7 +374,7 @@ public class ButtonScrollAreaMgr : MonoBehaviour {
             if(_centerStart == true)
             {
                 // Extra length lets entries at the ends be scrolled toward the viewport centre.
-                totalSize += (_scrollRectRT.rect.width - (largeSize));
+                totalSize += ((_direction == ScrollDirection.H ? _scrollRectRT.rect.width : _scrollRectRT.rect.height) - (largeSize));
             }
             if(_direction == ScrollDirection.H)
             {

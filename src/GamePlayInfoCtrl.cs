@@ -27,8 +27,8 @@ public class GamePlayInfoCtrl : MonoBehaviour
     private Text _defenceModeActivateTextCtrl;
 
     /// <summary>
-    /// Hidden while defence is locked or has no score yet; shown only once a next medal exists to
-    /// aim for.
+    /// Hidden while defence is locked or has no score yet; shown once there is a score, with the
+    /// next medal to aim for or the top medal.
     /// </summary>
     public GameObject _defenceNextMedalCenter;  // 수비 모드 메달 정보 허브 프리팹
     public GameObject _defenceNextMedal;        // 수비 모드에서 다음에 얻을 수 있는 메달
@@ -156,6 +156,9 @@ public class GamePlayInfoCtrl : MonoBehaviour
             _defenceHighestMedalText.GetComponent<Text>().font = DataMgr.Instance._multiLangMgr.GetFont();
 
             _defenceMedalCtrl.SetIconImg(defenceRank);
+
+            _defenceModeActivate.SetActive(false);
+            _defenceNextMedalCenter.SetActive(true);
         }
 
         // 스토리 랭크 정보
@@ -188,6 +191,8 @@ public class GamePlayInfoCtrl : MonoBehaviour
 
                 _storyHighestMedalText.SetActive(false);
                 
+                _storyMedalCtrl.SetIconImg(storyRank + 1);
+
                 _storyMedalInfo.SetActive(true);
             }
             // 최대 별 얻지 못함

@@ -107,7 +107,7 @@ public class LevelButtonScrollPanel : MonoBehaviour
         int maxLevelCount = (int)(_scrollRectRT.rect.width / (_buttonW + _buttonWGap)) + 2;
         if (_endLevelIdx + 1 < maxLevelCount)
         {
-            maxLevelCount = _endLevelIdx - 1;
+            maxLevelCount = _endLevelIdx + 1;
         }
 
         int nowLevel = DataMgr.Instance.GetCurrentLevel();
@@ -465,6 +465,7 @@ public class LevelButtonScrollPanel : MonoBehaviour
                 case TouchPhase.Began:
                     _scrollMoveTouch = false;
                     _scrollInfo.Init();
+                    _scrollLimitMoveInfo._isChanging = false;
                     _scrollAutoMoveInfo._isChanging = false;
                     _touchInfo._startX = convertedTouchInfo._position.x;
                     _touchInfo._startY = convertedTouchInfo._position.y;

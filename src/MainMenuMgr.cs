@@ -670,6 +670,7 @@ public class MainMenuMgr : MonoBehaviour
             _storyModeInfoMovingCtrl.StartMove(1, 0.0f, first, second);
         }
 
+        _skinShopTitleMoving.DeleteNoticeMovingEnd(NoticeSkinShopCloseAniEnd);
         _skinShopTitleMoving.SetPosition(0);
         _skinShopTitleMoving.StartMove(1, firstInner, secondInner, thirdInner);
         

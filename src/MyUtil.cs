@@ -263,7 +263,7 @@ public static class MyUtil
             num *= -1;
         }
 
-        for (int origin = num; origin > 0; origin = origin / 10)
+        for (int origin = num / 10; origin > 0; origin = origin / 10)
         {
             length++;
         }

@@ -68,9 +68,9 @@ public class PCListCtrl : MonoBehaviour
         float skinListAngle = angleMax;
         
         float pcCountF = (float)(_pcListArr.Length - 1);
-        // The ring is only built when there are more than two skins, since the spacing divides 90
+        // The ring is only built when there are at least two skins, since the spacing divides 90
         // degrees by Length - 1.
-        if (pcCountF > 1.0f)
+        if (pcCountF > 0.0f)
         {
             skinListAngle = angleMax / (_pcListArr.Length-1);
             _skinListCtrInfo.angle = skinListAngle;

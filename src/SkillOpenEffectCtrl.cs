@@ -35,6 +35,7 @@ public class SkillOpenEffectCtrl : MonoBehaviour {
     //에니메이션 끝. 닫기
     public void CloseAniEnd()
     {
+        _openAniEnd = false;
         SetActiveEffect(false);
     }
 

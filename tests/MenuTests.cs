@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -19,6 +20,15 @@ public class MenuTests : GameTest
 	protected string RestartToMenu()
 	{
 		return Restart("wait 2", "click TitleMgr.OnTouchScreen", "wait 4");
+	}
+
+	// First run to the menu, with the menu scene changed after the host builds it and before its scripts wake.
+	protected string ToMenuWith(Action change)
+	{
+		Run();
+		MethodInfo build = typeof(Scenes).GetMethod("BuildMainMenu", BindingFlags.NonPublic | BindingFlags.Static);
+		Engine.RegisterScene("scMainMenu", () => { build.Invoke(null, null); change(); });
+		return ToMenu();
 	}
 
 	// Progress as if levels 0..last had been cleared (arrows and seconds give the stars), saved to GD.dat.
@@ -67,6 +77,15 @@ public class MenuTests : GameTest
 		Assert.Equal(0, panel.GetFocusedLevel());
 		o = Run("click MainMenuLevelButton#0.OnClickButton", "wait 2");
 		Assert.Contains("scene scStage_1", o);
+	}
+
+	[Fact]
+	public void Job1_LevelList_WiderThanAllLevels_HoldsEveryLevel()
+	{
+		string o = ToMenuWith(() => Engine.FindActive<LevelButtonScrollPanel>().First()._scrollRectObject.GetComponent<RectTransform>().sizeDelta = new Vector2(2400f, 200f));
+		Assert.DoesNotContain("exception", o);
+		Assert.Equal(Enumerable.Range(0, Data.GetMaxLevel() + 1),
+			Engine.FindActive<MainMenuLevelButton>().Select(b => b.GetLevelNumber()).OrderBy(l => l));
 	}
 
 	[Fact]
@@ -131,6 +150,22 @@ public class MenuTests : GameTest
 		MainMenuPCCtrl[] shown = Engine.FindActive<MainMenuPCCtrl>().ToArray();
 		Assert.Single(shown);
 		Assert.Equal("MainMenuPC_2(Clone)", shown[0].name);
+	}
+
+	[Fact]
+	public void Job3_SkinShop_TwoSkins_RingTurnsBetweenThem()
+	{
+		string o = ToMenuWith(() =>
+		{
+			PCSkinListMgr skins = Engine.FindActive<PCListCtrl>().First()._pcSkinListMgrPrefab.GetComponent<PCSkinListMgr>();
+			skins._mainMenuPCPrefabs = skins._mainMenuPCPrefabs.Take(2).ToArray();
+		});
+		Assert.DoesNotContain("exception", o);
+		Assert.Equal("MainMenuPC_0(Clone)", Active<MainMenuPCCtrl>().name);
+		o = Run("click MainMenuMgr.OnClickSkinShopButton", "wait 1", "click MainMenuMgr.OnClickSkinRightButton", "wait 1");
+		Assert.DoesNotContain("exception", o);
+		Assert.Equal(1, Active<PCListCtrl>().GetTargetIdx());
+		Assert.Equal(Data.GetSkinName(1), TextOf(Menu._skinShopTitleText));
 	}
 
 	[Fact]
@@ -265,6 +300,23 @@ public class MenuTests : GameTest
 		string show = RestartToMenu() + Run("show");
 		Assert.Contains("_storyMedalInfo/_storyHighestMedalText: " + Str(30018), show);
 		Assert.Contains("_defenceNextMedalCenter/_defenceHighestMedalText: " + Str(30018), show);
+	}
+
+	[Fact]
+	public void Job7_AllStarsBelowTopStoryRank_ShowsTheNextMedal()
+	{
+		ToMenu();
+		for (int i = 0; i <= Data.GetMaxLevel(); i++)   // 별 셋을 겨우 얻을 만큼: 점수는 최고 랭크에 모자란다
+			Data.SetClearLevelData(i, Data.GetStageStarConditionUseArrowCount(i), Data.GetStageStarConditionPlaySecond(i));
+		Data.SaveCompleteLevel(Data.GetMaxLevel());
+		RestartToMenu();
+		int rank = Data.GetStoryRank();
+		Assert.Equal(Data.GetStageStarMax(), Data.GetStageStarSum());
+		Assert.True(rank < Data.GetStoryRankCount() - 1);
+		GamePlayInfoCtrl info = Active<GamePlayInfoCtrl>();
+		Assert.Equal(Str(30019, Data.GetStoryRankScore(rank + 1) - Data.GetTotalScore(0)), TextOf(info._storyNextMedalText));
+		Assert.Same(Active<IconListCtrl>().GetIconSprite(rank + 1),
+			info._storyNextMedal.GetComponent<ModeMedalCtrl>()._iconImgObject.GetComponent<Image>().sprite);
 	}
 
 	[Fact]

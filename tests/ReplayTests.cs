@@ -208,6 +208,19 @@ public class ReplayTests : GameTest
 	}
 
 	[Fact]
+	public void ListMeasuresEntriesFromTheMiddleOfItsView()
+	{
+		Run("wait 2", "click TitleMgr.OnTouchScreen", "wait 1", "click TitleMgr.OnClickBloodEffectClose", "wait 4",
+			"click CartoonCtrl.OnCheck", "wait 3", "click MainMenuMgr.OnClickReplayPageButton", "wait 2");
+		ButtonScrollAreaMgr list = MainMenuMgr.instance._replayListPopup.GetComponent<ButtonScrollAreaMgr>();
+		// entry 0 sits 10 + 50 below the top of a view 500 high: 190 above its middle
+		Assert.Equal(190f, list.GetButtonPositionFromScreenCenter(0));
+		// after a scroll, one of the entries (110 apart) is within half that of the middle
+		Run("drag 640 150 640 450 1", "wait 0.5");
+		Assert.Contains(Enumerable.Range(0, Entries.Count), i => Math.Abs(list.GetButtonPositionFromScreenCenter(i)) <= 55f);
+	}
+
+	[Fact]
 	public void BestIsSavedOnlyOnARecord()
 	{
 		StartLevel0(true);
