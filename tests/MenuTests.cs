@@ -306,7 +306,7 @@ public class MenuTests : GameTest
 	public void Job7_AllStarsBelowTopStoryRank_ShowsTheNextMedal()
 	{
 		ToMenu();
-		for (int i = 0; i <= Data.GetMaxLevel(); i++)   // 별 셋을 겨우 얻을 만큼: 점수는 최고 랭크에 모자란다
+		for (int i = 0; i <= Data.GetMaxLevel(); i++)   // just enough for three stars each: the score falls short of the top rank
 			Data.SetClearLevelData(i, Data.GetStageStarConditionUseArrowCount(i), Data.GetStageStarConditionPlaySecond(i));
 		Data.SaveCompleteLevel(Data.GetMaxLevel());
 		RestartToMenu();
