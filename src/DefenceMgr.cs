@@ -205,7 +205,7 @@ public class DefenceMgr : ModeScoreMgr
 
 	IEnumerator DefenceContinue()
 	{
-		// KillAllMonster(SetDie)는 _isDead를 세우지 않는다: 세워 두어야 쓰러진 몹이 가라앉아 풀로 돌아온다
+		// 쓰러진 몹이 가라앉아 풀로 돌아오도록 _isDead를 세운다 (KillAllMonster의 SetDie도 세운다)
 		for (int i = 0; i < _allMobs.Count; i++)
 		{
 			if (_allMobs[i].gameObject.activeSelf)

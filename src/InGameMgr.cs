@@ -1275,7 +1275,7 @@ public class InGameMgr : MonoBehaviour
                                 }
 
                                 float playTime = _playTime.GetValue();
-                                int starCount = 1 + DataMgr.Instance.GetStageAddStarCount(GetCurrentLevel(), GetMaxArrowCount()- GetHaveArrowCount(), GetPlayTime());
+                                int starCount = 1 + DataMgr.Instance.GetStageAddStarCount(GetCurrentLevel(), useArrow, GetPlayTime());
 
                                 DataMgr.Instance.ResetFailCancelSum(_currentLevel);
                                 DataMgr.Instance.SaveCompleteLevel(_currentLevel);

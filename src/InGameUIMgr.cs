@@ -444,6 +444,7 @@ public class InGameUIMgr : MonoBehaviour
     public void NoticeRewardAdClose()
     {
         PluginMgr.Instance.DeleteNoticeAdClose(NoticeRewardAdClose);
+        PluginMgr.Instance.DeleteNoticeAdRewarded(NoticeAdRewarded);
 
         InGameMgr.instance.SetPause(false);
 
@@ -1627,6 +1628,7 @@ public class InGameUIMgr : MonoBehaviour
         }
         else
         {
+            _waitButtonAnimation = false;
             _popupPanel.SetActive(false);
             _continuePopup.SetActive(false);
 

@@ -667,7 +667,7 @@ public class NPCCtrl : MonoBehaviour
         SetActivLineOfSight(false);
         _defenceChaseTargetInfo.Reset(targetPositions);
         base.transform.position = startPosition;
-        if (_defenceChaseTargetInfo.targetCount == 0)
+        if (_defenceChaseTargetInfo.targetCount != 0)
         {
             base.transform.LookAt(_defenceChaseTargetInfo.targetPositions[0]);
         }
@@ -914,7 +914,7 @@ public class NPCCtrl : MonoBehaviour
     public void ChangeGameSpeed(float speed)
     {
         _animator.speed = _beforeAniSpeed * speed;
-        _nvAgent.acceleration = _nvAgentPureInfo.acceleration;
+        _nvAgent.acceleration = _nvAgentPureInfo.acceleration * speed;
         _nvAgent.speed = _nvAgentPureInfo.speed * speed;
         _nvAgent.angularSpeed = _nvAgentPureInfo.angularSpeed * speed;
     }
@@ -948,7 +948,6 @@ public class NPCCtrl : MonoBehaviour
         {
             _nvAgent.isStopped = true;
         }
-        _beforeAniSpeed = _animator.speed;
         _animator.speed = 0f;
     }
 
@@ -1167,7 +1166,7 @@ public class NPCCtrl : MonoBehaviour
         _nowRebirth = false;
         base.transform.position = _rebirthPosition;
         _isDead = false;
-        SetDeadID(-1);
+        _deadID = -1;
         if (_underCollider != null)
         {
             _underCollider.SetActive(value: true);
@@ -1270,6 +1269,7 @@ public class NPCCtrl : MonoBehaviour
 
     public void SetDie(Vector3 forceDirection, int deadID)
     {
+        _isDead = true;
         InGameMgr.instance.AlertNpcDead(_npcID);
         CancelResurrection();
         SetDeadID(deadID);

@@ -542,7 +542,7 @@ public class PlayerCtrl : MonoBehaviour
 
         _bIsFirstAngleSet = true;
 
-        _targetAngle = gameObject.transform.rotation.y;
+        _targetAngle = gameObject.transform.rotation.eulerAngles.y;
         _targetAngleInterval = 0.0f;  //이동해야할 각도
         _movingTime = 0.0f;
 
@@ -843,11 +843,11 @@ public class PlayerCtrl : MonoBehaviour
                                 float checkAngle = targetAngle - _detailedAngle_beforeAngle;
 
                                 // A jump of more than 300 degrees is taken as a wrap past the
-                                // 0/360 seam. It is replaced by 360 minus its size, with the
-                                // direction taken from MyUtil.GetNomalizeV of the raw difference.
+                                // 0/360 seam. It is replaced by 360 minus its size, against the
+                                // direction of the raw difference (MyUtil.GetNomalizeV).
                                 if (Mathf.Abs(checkAngle) > 300.0f)
                                 {
-                                    checkAngle = (360 - Mathf.Abs(checkAngle)) * MyUtil.GetNomalizeV(checkAngle);
+                                    checkAngle = (Mathf.Abs(checkAngle) - 360) * MyUtil.GetNomalizeV(checkAngle);
                                 }
 
                                 float tempTargetAngle = _targetAngle + checkAngle * sensitivity;

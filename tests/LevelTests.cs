@@ -73,6 +73,9 @@ public class LevelTests : GameTest
 		Run("stick 0.7 -0.7", "wait 0.2");
 		Assert.Equal(315f, Player.transform.eulerAngles.y, 1);
 		Run("stick up", "wait 0.3");
+		// the release resets the aim to the player's yaw: syncing to it keeps the player where it is
+		Player.SyncTargetAngle();
+		Assert.Equal(315f, Player.transform.eulerAngles.y, 1);
 		Assert.Equal(9, Game.GetHaveArrowCount());
 		Assert.Single(Arrows);
 		Assert.Equal(1, Game.GetLiveArrowCount());
@@ -172,6 +175,32 @@ public class LevelTests : GameTest
 		Assert.Equal(358f, Player.transform.eulerAngles.y, 0);
 		Run("click InGameUIMgr.TouchUpDetailedAngleButton", "stick 0.34 -0.94", "wait 0.2");
 		Assert.Equal(340f, Player.transform.eulerAngles.y, 0);
+	}
+
+	[Fact]
+	public void DetailedAngleTurnsTheShortWayAcrossTheStickSeam()
+	{
+		ToLevel(7, 6);
+		Run("click InGameUIMgr.TouchDownDetailedAngleButton", "stick 0 -0.5", "wait 0.1", "stick 0 -1", "wait 1.2");
+		// the stick swings over to the top: 170 degrees of stick turn 34
+		Run("stick 0.17 0.98", "wait 0.2");
+		Assert.Equal(326f, Player.transform.eulerAngles.y, 0);
+		// on across the top (stick angle 10 -> 350): 20 degrees the same way turn 4 more, not 4 back
+		Run("stick -0.17 0.98", "wait 0.2");
+		Assert.Equal(322f, Player.transform.eulerAngles.y, 0);
+	}
+
+	[Fact]
+	public void PauseDuringConcentrateKeepsTheSlowNpcSpeed()
+	{
+		ToLevel(7, 6);
+		Run("click InGameUIMgr.OnClickConcentrate", "wait 0.5");
+		float slow = DataMgr.Instance.GetSkillConcentrateSlowRatio();
+		Assert.Equal(slow, Npc(0)._animator.speed, 3);
+		Run("key Escape", "wait 1", "key Escape", "wait 1");
+		Assert.False(Game.GetPause());
+		Assert.True(Game.GetSkillActive(InGameMgr.SkillType.Concentrate));
+		Assert.Equal(slow, Npc(0)._animator.speed, 3);
 	}
 
 	[Fact]

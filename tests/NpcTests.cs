@@ -121,6 +121,7 @@ public class NpcTests : GameTest
 		Run("wait 3");
 		Assert.False(Npc(0)._isDead);
 		Assert.Equal(NPCCtrl.NPCState.Chase, State(Npc(0)));
+		Assert.Equal(-1, Npc(0).GetDeadID());		// 되살아난 NPC 는 죽은 화살 번호를 지운다
 	}
 
 	[Fact]
@@ -147,6 +148,17 @@ public class NpcTests : GameTest
 
 	// ---------------------------------------------------------------- rules
 
+	// 시작 상태가 Die 인 NPC 는 죽은 채로 시작한다
+	[Fact]
+	public void NpcStartingInTheDieStateIsDead()
+	{
+		ToLevel(3);
+		Npc(1)._startState = NPCCtrl.NPCState.Die;
+		Npc(1).InitNPC();
+		Run("wait 0.5");
+		Assert.True(Npc(1)._isDead);
+	}
+
 	// 플레이어는 원점. NPC 를 거리 distance, 플레이어에서 벗어난 각 offAngle 로 세운다.
 	[Theory]
 	[InlineData(5f, 35f, false, true)]
@@ -171,7 +183,7 @@ public class NpcTests : GameTest
 
 	[Theory]
 	[InlineData(NPCCtrl.NPCResponse.None, 0f, NPCCtrl.NPCState.Awake)]
-	[InlineData(NPCCtrl.NPCResponse.Resurrection, 0f, NPCCtrl.NPCState.Awake)]
+	[InlineData(NPCCtrl.NPCResponse.Resurrection, 0f, NPCCtrl.NPCState.Spell)]	// 생각하지 않고 죽은 NPC 를 되살린다
 	[InlineData(NPCCtrl.NPCResponse.Go, 7f, NPCCtrl.NPCState.Sleep)]		// 10 m 밖은 듣지 못한다
 	public void HearingNpcWakesOnlyInRangeAndThinksOnlyWhenItsResponseSaysSo(NPCCtrl.NPCResponse response, float away, NPCCtrl.NPCState after)
 	{
