@@ -948,6 +948,10 @@ public class NPCCtrl : MonoBehaviour
         {
             _nvAgent.isStopped = true;
         }
+        if (_animator.speed != 0f)
+        {
+            _beforeAniSpeed = _animator.speed / InGameMgr.instance.GetGameSpeed();
+        }
         _animator.speed = 0f;
     }
 
