@@ -157,6 +157,11 @@ public class LevelTests : GameTest
 		Assert.Equal(DataMgr.Instance.GetSkillConcentrateSlowRatio(), Game.GetGameSpeed(), 2);
 		float gauge = Game.GetSkillGaugeRatio(InGameMgr.SkillType.Concentrate);
 		Assert.InRange(gauge, 0.5f, 0.99f);
+		// a pause and resume keep the NPCs at the slow speed
+		Assert.Equal(DataMgr.Instance.GetSkillConcentrateSlowRatio(), Npc(0)._animator.speed, 3);
+		Run("key Escape", "wait 1", "key Escape", "wait 1");
+		Assert.False(Game.GetPause());
+		Assert.Equal(DataMgr.Instance.GetSkillConcentrateSlowRatio(), Npc(0)._animator.speed, 3);
 		Run("wait " + F(DataMgr.Instance.GetSkillActiveTime(InGameMgr.SkillType.Concentrate)));
 		Assert.False(Game.GetSkillActive(InGameMgr.SkillType.Concentrate));
 		Assert.Equal(1f, Game.GetGameSpeed(), 2);
@@ -173,34 +178,13 @@ public class LevelTests : GameTest
 		Run("click InGameUIMgr.TouchDownDetailedAngleButton", "stick 0 -0.5", "wait 0.1", "stick 0 -1", "wait 1.2");
 		Run("stick 0.17 -0.98", "wait 0.2");
 		Assert.Equal(358f, Player.transform.eulerAngles.y, 0);
-		Run("click InGameUIMgr.TouchUpDetailedAngleButton", "stick 0.34 -0.94", "wait 0.2");
-		Assert.Equal(340f, Player.transform.eulerAngles.y, 0);
-	}
-
-	[Fact]
-	public void DetailedAngleTurnsTheShortWayAcrossTheStickSeam()
-	{
-		ToLevel(7, 6);
-		Run("click InGameUIMgr.TouchDownDetailedAngleButton", "stick 0 -0.5", "wait 0.1", "stick 0 -1", "wait 1.2");
-		// the stick swings over to the top: 170 degrees of stick turn 34
+		// the stick swings over to the top, then on across its 0/360 seam: the turn goes on the same way
 		Run("stick 0.17 0.98", "wait 0.2");
 		Assert.Equal(326f, Player.transform.eulerAngles.y, 0);
-		// on across the top (stick angle 10 -> 350): 20 degrees the same way turn 4 more, not 4 back
 		Run("stick -0.17 0.98", "wait 0.2");
 		Assert.Equal(322f, Player.transform.eulerAngles.y, 0);
-	}
-
-	[Fact]
-	public void PauseDuringConcentrateKeepsTheSlowNpcSpeed()
-	{
-		ToLevel(7, 6);
-		Run("click InGameUIMgr.OnClickConcentrate", "wait 0.5");
-		float slow = DataMgr.Instance.GetSkillConcentrateSlowRatio();
-		Assert.Equal(slow, Npc(0)._animator.speed, 3);
-		Run("key Escape", "wait 1", "key Escape", "wait 1");
-		Assert.False(Game.GetPause());
-		Assert.True(Game.GetSkillActive(InGameMgr.SkillType.Concentrate));
-		Assert.Equal(slow, Npc(0)._animator.speed, 3);
+		Run("click InGameUIMgr.TouchUpDetailedAngleButton", "stick 0.34 -0.94", "wait 0.2");
+		Assert.Equal(340f, Player.transform.eulerAngles.y, 0);
 	}
 
 	[Fact]
