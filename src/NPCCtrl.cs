@@ -1746,8 +1746,8 @@ public class NPCCtrl : MonoBehaviour
         {
             return;
         }
-        ArrowCtrl component = coll.gameObject.GetComponent<ArrowCtrl>();
-        if (component.IsHold())
+        ArrowCtrl arrowCtrl = coll.gameObject.GetComponent<ArrowCtrl>();
+        if (arrowCtrl.IsHold())
         {
             return;
         }
@@ -1758,40 +1758,40 @@ public class NPCCtrl : MonoBehaviour
             {
                 InGameMgr.instance.SetExplosionWaitTime();
             }
-            component.AddHitCount();
-            SetDefenceModeScore(component.GetHitCount(), _headModel.transform.position, (int)_defenceModeType);
-            bool flag = false;
+            arrowCtrl.AddHitCount();
+            SetDefenceModeScore(arrowCtrl.GetHitCount(), _headModel.transform.position, (int)_defenceModeType);
+            bool holdArrow = false;
             switch (_npcLookType)
             {
             case NPCLookType.Small:
                 CreateBloodEffect(coll.transform.position, coll.transform.rotation, holdArrow: false, weakHead: true);
                 DamageEffect(isWeakHead: true);
-                SetDie(coll.gameObject.transform.forward, component.GetID());
+                SetDie(coll.gameObject.transform.forward, arrowCtrl.GetID());
                 break;
             case NPCLookType.Big:
             {
-                bool flag2 = false;
-                if ((_hornCtrl.GetState() == HornCtrl.HornState.Broken && _hornCtrl.GetBrokenArrowID() != component.GetID()) || !_hornCtrl.GetArrowInForwardHornLine(component) || !_hornCtrl.GetArrowInSideHornLine(component))
+                bool bodyHit = false;
+                if ((_hornCtrl.GetState() == HornCtrl.HornState.Broken && _hornCtrl.GetBrokenArrowID() != arrowCtrl.GetID()) || !_hornCtrl.GetArrowInForwardHornLine(arrowCtrl) || !_hornCtrl.GetArrowInSideHornLine(arrowCtrl))
                 {
-                    flag2 = true;
+                    bodyHit = true;
                 }
-                if (flag2)
+                if (bodyHit)
                 {
-                    flag = component.IsMaxWithAddPenetrateCount();
-                    CreateBloodEffect(coll.transform.position, coll.transform.rotation, flag);
-                    if (flag)
+                    holdArrow = arrowCtrl.IsMaxWithAddPenetrateCount();
+                    CreateBloodEffect(coll.transform.position, coll.transform.rotation, holdArrow);
+                    if (holdArrow)
                     {
-                        ArrowHold(coll, component);
+                        ArrowHold(coll, arrowCtrl);
                     }
                     DamageEffect();
                     _hornCtrl.Dead();
-                    SetDie(coll.gameObject.transform.forward, component.GetID());
+                    SetDie(coll.gameObject.transform.forward, arrowCtrl.GetID());
                 }
                 else
                 {
                     _isDead = false;
-                    _hornCtrl.BreakHorn(component.GetID());
-                    component.Bounce(-7f);
+                    _hornCtrl.BreakHorn(arrowCtrl.GetID());
+                    arrowCtrl.Bounce(-7f);
                     SoundMgr.Instance.PlayFX(11012);
                     SetDamagePause(active: true);
                 }
@@ -1800,26 +1800,26 @@ public class NPCCtrl : MonoBehaviour
             case NPCLookType.Leader:
                 CreateBloodEffect(coll.transform.position, coll.transform.rotation, holdArrow: false, weakHead: true);
                 DamageEffect(isWeakHead: true);
-                SetDie(coll.gameObject.transform.forward, component.GetID());
+                SetDie(coll.gameObject.transform.forward, arrowCtrl.GetID());
                 LeaderDeadEffectOn();
                 break;
             case NPCLookType.Normal:
             case NPCLookType.Sense:
             case NPCLookType.Stone:
-                flag = component.IsMaxWithAddPenetrateCount() || _npcDeadEffect == NPCDeadEffect.Stone;
-                CreateBloodEffect(coll.transform.position, coll.transform.rotation, flag);
-                if (flag)
+                holdArrow = arrowCtrl.IsMaxWithAddPenetrateCount() || _npcDeadEffect == NPCDeadEffect.Stone;
+                CreateBloodEffect(coll.transform.position, coll.transform.rotation, holdArrow);
+                if (holdArrow)
                 {
-                    ArrowHold(coll, component);
+                    ArrowHold(coll, arrowCtrl);
                 }
                 DamageEffect();
-                SetDie(coll.gameObject.transform.forward, component.GetID());
+                SetDie(coll.gameObject.transform.forward, arrowCtrl.GetID());
                 break;
             }
         }
         else if (_npcDeadEffect == NPCDeadEffect.Stone || _npcDeadEffect == NPCDeadEffect.Explosion)
         {
-            ArrowHold(coll, component);
+            ArrowHold(coll, arrowCtrl);
             DamageEffect();
             if (_npcDeadEffect == NPCDeadEffect.Stone)
             {
