@@ -409,45 +409,45 @@ public class NPCCtrl : MonoBehaviour
 
     private void InitFootMakrPool()
     {
-        int num = 0;
+        int poolCount = 0;
         if (InGameMgr.instance._eInGameMode == InGameMgr.InGameMode.Story)
         {
-            if (_startState != 0)
+            if (_startState != NPCState.Sleep)
             {
                 if (_eAwakePattern == NPCAwakePattern.Patrol)
                 {
-                    float num2 = Vector3.Distance(_startPointObject.transform.position, _endPointObject.transform.position);
-                    num = (int)(num2 / 0.5f) * 2;
-                    if (num < 10)
+                    float patrolDistance = Vector3.Distance(_startPointObject.transform.position, _endPointObject.transform.position);
+                    poolCount = (int)(patrolDistance / 0.5f) * 2;
+                    if (poolCount < 10)
                     {
-                        num = 10;
+                        poolCount = 10;
                     }
                 }
                 else if (_eAwakePattern == NPCAwakePattern.Vigilance)
                 {
-                    num = 4;
+                    poolCount = 4;
                 }
                 else if (_viewSight || _startState == NPCState.Chase)
                 {
-                    num = 10;
+                    poolCount = 10;
                 }
             }
             else if (_eAwakePattern == NPCAwakePattern.Patrol)
             {
-                num = 10;
+                poolCount = 10;
             }
             else
             {
-                num = 4;
+                poolCount = 4;
             }
         }
         else
         {
-            num = 10;
+            poolCount = 10;
         }
-        if (num > 0)
+        if (poolCount > 0)
         {
-            _footMarkPool = new GameObject[num];
+            _footMarkPool = new GameObject[poolCount];
             for (int i = 0; i < _footMarkPool.Length; i++)
             {
                 _footMarkPool[i] = UnityEngine.Object.Instantiate(_footMarkObject, base.transform.parent);
