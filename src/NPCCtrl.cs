@@ -469,7 +469,7 @@ public class NPCCtrl : MonoBehaviour
 
     public float GetExplosionRange()
     {
-        return 3f;
+        return _explosionRange;
     }
 
     public Vector3 GetHeadPosition()
@@ -1863,7 +1863,7 @@ public class NPCCtrl : MonoBehaviour
         if (_npcDeadEffect == NPCDeadEffect.Explosion)
         {
             Gizmos.color = Color.blue;
-            Gizmos.DrawWireSphere(base.transform.position, 3f);
+            Gizmos.DrawWireSphere(base.transform.position, _explosionRange);
         }
     }
 }
