@@ -534,36 +534,36 @@ public class NPCCtrl : MonoBehaviour
     {
         if (_startPointObject != null)
         {
-            TargetPointInfo component = _startPointObject.GetComponent<TargetPointInfo>();
+            TargetPointInfo startPointInfo = _startPointObject.GetComponent<TargetPointInfo>();
             _arrTargetPointInfo[0].vPoint = _startPointObject.transform.position;
-            _arrTargetPointInfo[0].fSpeed = component._speed;
-            _arrTargetPointInfo[0].fRotationSpeed = component._rotationSpeed;
-            _arrTargetPointInfo[0].fAngleStart = _startPointObject.transform.eulerAngles.y + component._angleStart;
-            _arrTargetPointInfo[0].fAngleEnd = _startPointObject.transform.eulerAngles.y + component._angleEnd;
-            _arrTargetPointInfo[0].fStayTime = component._stayTime;
+            _arrTargetPointInfo[0].fSpeed = startPointInfo._speed;
+            _arrTargetPointInfo[0].fRotationSpeed = startPointInfo._rotationSpeed;
+            _arrTargetPointInfo[0].fAngleStart = _startPointObject.transform.eulerAngles.y + startPointInfo._angleStart;
+            _arrTargetPointInfo[0].fAngleEnd = _startPointObject.transform.eulerAngles.y + startPointInfo._angleEnd;
+            _arrTargetPointInfo[0].fStayTime = startPointInfo._stayTime;
             _npcTr.position = _startPointObject.transform.position;
             _npcTr.rotation = _startPointObject.transform.rotation;
             if (_endPointObject != null)
             {
-                TargetPointInfo component2 = _endPointObject.GetComponent<TargetPointInfo>();
+                TargetPointInfo endPointInfo = _endPointObject.GetComponent<TargetPointInfo>();
                 _arrTargetPointInfo[1].vPoint = _endPointObject.transform.position;
-                _arrTargetPointInfo[1].fSpeed = component2._speed;
-                _arrTargetPointInfo[1].fRotationSpeed = component2._rotationSpeed;
-                _arrTargetPointInfo[1].fAngleStart = _endPointObject.transform.eulerAngles.y + component2._angleStart;
-                _arrTargetPointInfo[1].fAngleEnd = _endPointObject.transform.eulerAngles.y + component2._angleEnd;
-                _arrTargetPointInfo[1].fStayTime = component2._stayTime;
+                _arrTargetPointInfo[1].fSpeed = endPointInfo._speed;
+                _arrTargetPointInfo[1].fRotationSpeed = endPointInfo._rotationSpeed;
+                _arrTargetPointInfo[1].fAngleStart = _endPointObject.transform.eulerAngles.y + endPointInfo._angleStart;
+                _arrTargetPointInfo[1].fAngleEnd = _endPointObject.transform.eulerAngles.y + endPointInfo._angleEnd;
+                _arrTargetPointInfo[1].fStayTime = endPointInfo._stayTime;
             }
             if (_exPositionArr != null)
             {
                 for (int i = 0; i < _exPositionArr.Length; i++)
                 {
-                    TargetPointInfo component3 = _exPositionArr[i].GetComponent<TargetPointInfo>();
+                    TargetPointInfo exPointInfo = _exPositionArr[i].GetComponent<TargetPointInfo>();
                     _arrTargetPointInfo[2 + i].vPoint = _exPositionArr[i].transform.position;
-                    _arrTargetPointInfo[2 + i].fSpeed = component3._speed;
-                    _arrTargetPointInfo[2 + i].fRotationSpeed = component3._rotationSpeed;
-                    _arrTargetPointInfo[2 + i].fAngleStart = _exPositionArr[i].transform.eulerAngles.y + component3._angleStart;
-                    _arrTargetPointInfo[2 + i].fAngleEnd = _exPositionArr[i].transform.eulerAngles.y + component3._angleEnd;
-                    _arrTargetPointInfo[2 + i].fStayTime = component3._stayTime;
+                    _arrTargetPointInfo[2 + i].fSpeed = exPointInfo._speed;
+                    _arrTargetPointInfo[2 + i].fRotationSpeed = exPointInfo._rotationSpeed;
+                    _arrTargetPointInfo[2 + i].fAngleStart = _exPositionArr[i].transform.eulerAngles.y + exPointInfo._angleStart;
+                    _arrTargetPointInfo[2 + i].fAngleEnd = _exPositionArr[i].transform.eulerAngles.y + exPointInfo._angleEnd;
+                    _arrTargetPointInfo[2 + i].fStayTime = exPointInfo._stayTime;
                 }
             }
         }
