@@ -136,9 +136,9 @@ public class NPCCtrl : MonoBehaviour
             else
             {
                 targetCount = targetArr.Length;
-                for (int num = 0; num < targetCount; num++)
+                for (int i = 0; i < targetCount; i++)
                 {
-                    targetPositions[num] = targetArr[num];
+                    targetPositions[i] = targetArr[i];
                 }
             }
         }
@@ -786,8 +786,8 @@ public class NPCCtrl : MonoBehaviour
         if (_afterDeadDown._isChanging)
         {
             MyUtil.UpdateValueWithTimeRatio(ref _afterDeadDown, InGameMgr.instance.GetInGameDeltaTime());
-            float num = _afterDeadDown._currentTime / _afterDeadDown._targetTime;
-            _bloodDecal.transform.localScale = Vector3.one * _afterDeadBloodDecalScale * (1f - num);
+            float downRatio = _afterDeadDown._currentTime / _afterDeadDown._targetTime;
+            _bloodDecal.transform.localScale = Vector3.one * _afterDeadBloodDecalScale * (1f - downRatio);
             base.transform.position = new Vector3(base.transform.position.x, _afterDeadDown._currentV, base.transform.position.z);
             if (!_afterDeadDown._isChanging)
             {
@@ -815,8 +815,8 @@ public class NPCCtrl : MonoBehaviour
 
     public Vector3 GetDeadBodyCenter()
     {
-        Vector3 b = _leftFoot.transform.position - (_leftFoot.transform.position - _rightFoot.transform.position) * 0.5f;
-        Vector3 result = _headModel.transform.position - (_headModel.transform.position - b) * 0.5f;
+        Vector3 footCenter = _leftFoot.transform.position - (_leftFoot.transform.position - _rightFoot.transform.position) * 0.5f;
+        Vector3 result = _headModel.transform.position - (_headModel.transform.position - footCenter) * 0.5f;
         result.y = 0f;
         return result;
     }
@@ -991,8 +991,8 @@ public class NPCCtrl : MonoBehaviour
     {
         if (_nowCasting || _spellTargetInfo.targetID != -1)
         {
-            NPCCtrl nPCCtrl = InGameMgr.instance.GetNPCCtrl(_spellTargetInfo.targetID);
-            nPCCtrl.CancelRebirth();
+            NPCCtrl targetNpc = InGameMgr.instance.GetNPCCtrl(_spellTargetInfo.targetID);
+            targetNpc.CancelRebirth();
             CastResurrection(active: false, 0f);
         }
     }
@@ -1003,9 +1003,9 @@ public class NPCCtrl : MonoBehaviour
         {
             _nowCasting = true;
             SetActiveSpellEffect(active);
-            NPCCtrl nPCCtrl = InGameMgr.instance.GetNPCCtrl(_spellTargetInfo.targetID);
-            _spellEffectObjects[2] = InGameMgr.instance.CreateResurrection(nPCCtrl.GetDeadBodyCenter());
-            nPCCtrl.StartRebirth(nPCCtrl.GetDeadBodyCenter(), castTime);
+            NPCCtrl targetNpc = InGameMgr.instance.GetNPCCtrl(_spellTargetInfo.targetID);
+            _spellEffectObjects[2] = InGameMgr.instance.CreateResurrection(targetNpc.GetDeadBodyCenter());
+            targetNpc.StartRebirth(targetNpc.GetDeadBodyCenter(), castTime);
             SoundMgr.Instance.PlayFX(11016, 1f);
             return;
         }
@@ -1056,10 +1056,10 @@ public class NPCCtrl : MonoBehaviour
         {
             return;
         }
-        Vector3 vector = new Vector3(scale, scale, scale);
+        Vector3 scaleVector = new Vector3(scale, scale, scale);
         for (int i = 0; i < _looktypeEffectTR.Length; i++)
         {
-            _looktypeEffectTR[i].localScale = vector;
+            _looktypeEffectTR[i].localScale = scaleVector;
         }
     }
 
@@ -1617,13 +1617,13 @@ public class NPCCtrl : MonoBehaviour
             if (DataMgr.Instance.GetBloodEffectFlag())
             {
                 Vector3 pos = new Vector3(_headModel.transform.position.x, _npcTr.position.y + 0.1f, _headModel.transform.position.z);
-                Quaternion quaternion = Quaternion.Euler(90f, 0f, UnityEngine.Random.Range(0, 360));
+                Quaternion rotation = Quaternion.Euler(90f, 0f, UnityEngine.Random.Range(0, 360));
                 _bloodDecal.transform.SetParent(base.transform.parent);
                 _bloodDecal.SetActive(value: true);
-                float num = UnityEngine.Random.Range(1f, 2f);
+                float decalScale = UnityEngine.Random.Range(1f, 2f);
                 _bloodDecal.transform.position = pos;
-                _bloodDecal.transform.rotation = quaternion;
-                _bloodDecal.transform.localScale = Vector3.one * num;
+                _bloodDecal.transform.rotation = rotation;
+                _bloodDecal.transform.localScale = Vector3.one * decalScale;
             }
             SetHeadRbodyHevy();
         }
@@ -1642,8 +1642,8 @@ public class NPCCtrl : MonoBehaviour
     {
         if (_underShadow.activeSelf)
         {
-            Vector3 vector = _leftFoot.transform.position - (_leftFoot.transform.position - _rightFoot.transform.position) * 0.5f;
-            _underShadow.transform.position = new Vector3(vector.x, base.transform.position.y + 0.1f, vector.z);
+            Vector3 footCenter = _leftFoot.transform.position - (_leftFoot.transform.position - _rightFoot.transform.position) * 0.5f;
+            _underShadow.transform.position = new Vector3(footCenter.x, base.transform.position.y + 0.1f, footCenter.z);
         }
     }
 
@@ -1730,10 +1730,10 @@ public class NPCCtrl : MonoBehaviour
 
     public bool GetArrowInBack(ArrowCtrl arrowCtrl)
     {
-        float num = MyUtil.Get2DAngleFromVectorXZ(arrowCtrl.GetForward());
-        float num2 = MyUtil.Get2DAngleFromVectorXZ(_headModel.transform.forward);
-        num = MyUtil.GetVelocityFasterToTarget(num2, num);
-        if (num > 50f)
+        float angle = MyUtil.Get2DAngleFromVectorXZ(arrowCtrl.GetForward());
+        float headAngle = MyUtil.Get2DAngleFromVectorXZ(_headModel.transform.forward);
+        angle = MyUtil.GetVelocityFasterToTarget(headAngle, angle);
+        if (angle > 50f)
         {
             return true;
         }
