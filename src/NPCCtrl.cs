@@ -1195,8 +1195,7 @@ public class NPCCtrl : MonoBehaviour
         {
             if (_npcDeadEffect != NPCDeadEffect.Stone)
             {
-                Rigidbody[] rbody = _rbody;
-                foreach (Rigidbody rigidbody in rbody)
+                foreach (Rigidbody rigidbody in _rbody)
                 {
                     rigidbody.AddExplosionForce(force, center, range);
                 }
@@ -1238,30 +1237,27 @@ public class NPCCtrl : MonoBehaviour
                 _animator.enabled = true;
                 SetRagdoll(false);
                 _stoneAreaObject.SetActive(value: true);
-                Rigidbody[] rbody = _rbody;
-                foreach (Rigidbody rigidbody2 in rbody)
+                foreach (Rigidbody rigidbody in _rbody)
                 {
-                    rigidbody2.AddForce(Vector3.zero);
+                    rigidbody.AddForce(Vector3.zero);
                 }
                 _animator.SetTrigger("tPreExplosion");
             }
             else if (_npcDeadEffect != NPCDeadEffect.Stone)
             {
                 SetRagdoll(true);
-                Rigidbody[] rbody = _rbody;
-                foreach (Rigidbody rigidbody3 in rbody)
+                foreach (Rigidbody rigidbody in _rbody)
                 {
-                    rigidbody3.AddExplosionForce(force, center, range);
+                    rigidbody.AddExplosionForce(force, center, range);
                 }
             }
             else
             {
                 SetRagdoll(false);
                 _stoneAreaObject.SetActive(value: true);
-                Rigidbody[] rbody = _rbody;
-                foreach (Rigidbody rigidbody4 in rbody)
+                foreach (Rigidbody rigidbody in _rbody)
                 {
-                    rigidbody4.AddForce(Vector3.zero);
+                    rigidbody.AddForce(Vector3.zero);
                 }
                 SoundMgr.Instance.PlayFX(11004, 1f);
             }
@@ -1447,8 +1443,7 @@ public class NPCCtrl : MonoBehaviour
 
     private void SetRagdoll(bool isEnable)
     {
-        Rigidbody[] rbody = _rbody;
-        foreach (Rigidbody rigidbody in rbody)
+        foreach (Rigidbody rigidbody in _rbody)
         {
             rigidbody.isKinematic = !isEnable;
         }
@@ -1475,8 +1470,7 @@ public class NPCCtrl : MonoBehaviour
             case NPCDeadEffect.None:
             {
                 SetRagdoll(_afterDeadRagdollInfo.isEnable);
-                Rigidbody[] rbody = _rbody;
-                foreach (Rigidbody rigidbody in rbody)
+                foreach (Rigidbody rigidbody in _rbody)
                 {
                     rigidbody.AddForce(_afterDeadRagdollInfo.forceV3);
                 }
@@ -1486,10 +1480,9 @@ public class NPCCtrl : MonoBehaviour
             {
                 SetRagdoll(false);
                 _stoneAreaObject.SetActive(value: true);
-                Rigidbody[] rbody = _rbody;
-                foreach (Rigidbody rigidbody2 in rbody)
+                foreach (Rigidbody rigidbody in _rbody)
                 {
-                    rigidbody2.AddForce(Vector3.zero);
+                    rigidbody.AddForce(Vector3.zero);
                 }
                 SoundMgr.Instance.PlayFX(11004, 1f);
                 break;
@@ -1499,10 +1492,9 @@ public class NPCCtrl : MonoBehaviour
                 _animator.enabled = true;
                 SetRagdoll(false);
                 _stoneAreaObject.SetActive(value: true);
-                Rigidbody[] rbody = _rbody;
-                foreach (Rigidbody rigidbody3 in rbody)
+                foreach (Rigidbody rigidbody in _rbody)
                 {
-                    rigidbody3.AddForce(Vector3.zero);
+                    rigidbody.AddForce(Vector3.zero);
                 }
                 _animator.SetTrigger("tPreExplosion");
                 break;
@@ -1547,8 +1539,7 @@ public class NPCCtrl : MonoBehaviour
         _headRbody.drag = _firstHeadRbodyInfo.y;
         _headRbody.angularDrag = _firstHeadRbodyInfo.z;
         _headRbody.freezeRotation = false;
-        Rigidbody[] rbody = _rbody;
-        foreach (Rigidbody rigidbody in rbody)
+        foreach (Rigidbody rigidbody in _rbody)
         {
             rigidbody.velocity = Vector3.zero;
             rigidbody.angularVelocity = Vector3.zero;
