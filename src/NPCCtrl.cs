@@ -823,12 +823,12 @@ public class NPCCtrl : MonoBehaviour
 
     public void AddNoticeNPCDie(NoticeNPCDie func)
     {
-        _NoticeNPCDie = (NoticeNPCDie)Delegate.Combine(_NoticeNPCDie, func);
+        _NoticeNPCDie += func;
     }
 
     public void RemoveNoticeNPCDie(NoticeNPCDie func)
     {
-        _NoticeNPCDie = (NoticeNPCDie)Delegate.Remove(_NoticeNPCDie, func);
+        _NoticeNPCDie -= func;
     }
 
     public NVAgentInfo GetNVAgentPureInfo()
@@ -1022,8 +1022,7 @@ public class NPCCtrl : MonoBehaviour
 
     private void InitRessurectionEffect()
     {
-        NPCLookType npcLookType = _npcLookType;
-        if (npcLookType != NPCLookType.Leader)
+        if (_npcLookType != NPCLookType.Leader)
         {
             return;
         }
@@ -1052,7 +1051,7 @@ public class NPCCtrl : MonoBehaviour
 
     public void SetLookTypeEffectScale(float scale)
     {
-        if (!(_lookTypeEffect != null))
+        if (_lookTypeEffect == null)
         {
             return;
         }
