@@ -1087,38 +1087,38 @@ public class PlayerCtrl : MonoBehaviour
             if (InGameMgr.instance.PossiblePCControl() == true)
             {
                 InGameMgr.instance.UseArrow(1);
-                GameObject tempObj = Instantiate(_arrow, _shotPoint.transform.position, _shotPoint.transform.rotation);
-                ArrowCtrl tempArrow = tempObj.GetComponent<ArrowCtrl>();
+                GameObject arrowObject = Instantiate(_arrow, _shotPoint.transform.position, _shotPoint.transform.rotation);
+                ArrowCtrl arrowCtrl = arrowObject.GetComponent<ArrowCtrl>();
 
                 // The main arrow pierces only while the penetrate skill is active; spread arrows
                 // take their own piercing count with no skill check.
-                int MaxPenetrateCnt = DataMgr.Instance.GetSkillPenetrateMaxCount();
+                int maxPenetrateCount = DataMgr.Instance.GetSkillPenetrateMaxCount();
                 if (InGameMgr.instance.GetSkillActive(InGameMgr.SkillType.Penetrate) == false)
                 {
-                    MaxPenetrateCnt = 0;
+                    maxPenetrateCount = 0;
                 }
 
-                tempArrow.SetCurve(GetArrowCurveDirection());
-                tempArrow.SetID(_shotCount);
-                tempArrow.SetMaxPenetrateCount(MaxPenetrateCnt);
+                arrowCtrl.SetCurve(GetArrowCurveDirection());
+                arrowCtrl.SetID(_shotCount);
+                arrowCtrl.SetMaxPenetrateCount(maxPenetrateCount);
 
                 if (_isMultiShotDraw == true)
                 {
                     for (int i = 0; i < _multiShotLine.Length; i++)
                     {
-                        tempObj = Instantiate(_arrow, _shotPoint.transform.position, _shotPoint.transform.rotation);
-                        tempArrow = tempObj.GetComponent<ArrowCtrl>();
+                        arrowObject = Instantiate(_arrow, _shotPoint.transform.position, _shotPoint.transform.rotation);
+                        arrowCtrl = arrowObject.GetComponent<ArrowCtrl>();
 
-                        tempArrow.SetCurve(GetArrowCurveDirection());
+                        arrowCtrl.SetCurve(GetArrowCurveDirection());
                         // The main arrow gets _shotCount as its ID and the spread arrows get the
                         // next numbers; with _shotCount 200 and two lines, the IDs are 200, 201
                         // and 202.
-                        tempArrow.SetID(_shotCount + i + 1);
-                        tempArrow.SetMaxPenetrateCount(DataMgr.Instance.GetSkillPenetrateMaxCount_MultiShotArrow());
+                        arrowCtrl.SetID(_shotCount + i + 1);
+                        arrowCtrl.SetMaxPenetrateCount(DataMgr.Instance.GetSkillPenetrateMaxCount_MultiShotArrow());
 
                         // Each spread arrow is turned by the same angle and to the same side as
                         // its line.
-                        tempObj.transform.localEulerAngles += new Vector3(0.0f, _multiShotAngleInfo._currentV * GetMultiShotDirection(i), 0.0f);
+                        arrowObject.transform.localEulerAngles += new Vector3(0.0f, _multiShotAngleInfo._currentV * GetMultiShotDirection(i), 0.0f);
                     }
                 }
                 _inHandArrow.SetActive(false);
