@@ -840,19 +840,17 @@ public class PlayerCtrl : MonoBehaviour
                                     sensitivity = 0.2f;
 
                                 sensitivity = sensitivity * DataMgr.Instance.GetJosystickSensitivity();
-                                float checkAngle = targetAngle - _detailedAngle_beforeAngle;
+                                float angleDelta = targetAngle - _detailedAngle_beforeAngle;
 
                                 // A jump of more than 300 degrees is taken as a wrap past the
                                 // 0/360 seam. It is replaced by 360 minus its size, against the
                                 // direction of the raw difference (MyUtil.GetNomalizeV).
-                                if (Mathf.Abs(checkAngle) > 300.0f)
+                                if (Mathf.Abs(angleDelta) > 300.0f)
                                 {
-                                    checkAngle = (Mathf.Abs(checkAngle) - 360) * MyUtil.GetNomalizeV(checkAngle);
+                                    angleDelta = (Mathf.Abs(angleDelta) - 360) * MyUtil.GetNomalizeV(angleDelta);
                                 }
 
-                                float tempTargetAngle = _targetAngle + checkAngle * sensitivity;
-
-                                ShotController(PlayerControlType.Aim, tempTargetAngle);
+                                ShotController(PlayerControlType.Aim, _targetAngle + angleDelta * sensitivity);
                             }
                             else
                             {
