@@ -591,8 +591,6 @@ public class PlayerCtrl : MonoBehaviour
     float GetCurveXPos(float m)
     {
         //곡선 궤적
-        float curvePower = 0.0f;
-
         // Both figures are divided by 0.5, and sec is m divided by totalSec. For example, if
         // _speed were 10 and _curveSpeed 2, totalSec is 20 and startSpeed is 4, so point 10 gives
         // sec 0.5 and an offset of 0.5 × 4 × 0.25 = 0.5.
@@ -607,9 +605,7 @@ public class PlayerCtrl : MonoBehaviour
             startSpeed = -startSpeed;
         }
 
-        curvePower = 0.5f * startSpeed * (sec * sec);    //등가속도 운동
-
-        return curvePower;
+        return 0.5f * startSpeed * (sec * sec);    //등가속도 운동
     }
 
     public void SetTrajectoryLineCurve(bool active)
