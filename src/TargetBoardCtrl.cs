@@ -20,7 +20,7 @@ public class TargetBoardCtrl : MonoBehaviour
     public int GetScoreWithDistance(float distance)
     {
         int totalScore = 80;
-        int radius = totalScore / _scoreDistance.Length;
+        int scoreStep = totalScore / _scoreDistance.Length;
         int score = 5;
 
         for (int distIdx = 0; distIdx < _scoreDistance.Length; ++distIdx)
@@ -28,7 +28,7 @@ public class TargetBoardCtrl : MonoBehaviour
             // 중심에서부터 순차 비교
             if (distance <= _scoreDistance[distIdx])
             {
-                score = totalScore - (radius * distIdx);
+                score = totalScore - (scoreStep * distIdx);
                 break;
             }
         }
@@ -40,30 +40,30 @@ public class TargetBoardCtrl : MonoBehaviour
     {
         if (coll.gameObject.tag.Equals(Enums.StaticObjectTag.ARROW))
         {
-            ArrowCtrl ac = coll.gameObject.GetComponent<ArrowCtrl>();
+            ArrowCtrl arrowCtrl = coll.gameObject.GetComponent<ArrowCtrl>();
 
-            ac.AddHitCount();
+            arrowCtrl.AddHitCount();
 
-            Vector3 target = new Vector3(1, 0, 0);
-            target = MyUtil.RotateVectorYAngle(target, transform.rotation.eulerAngles.y - 180.0f);
+            Vector3 boardLine = new Vector3(1, 0, 0);
+            boardLine = MyUtil.RotateVectorYAngle(boardLine, transform.rotation.eulerAngles.y - 180.0f);
 
-            Vector3 inter = MyUtil.GetIntersection(ac.GetStartPoint(), ac.GetCurrentPosition(), transform.position, transform.position + target);
+            Vector3 hitPoint = MyUtil.GetIntersection(arrowCtrl.GetStartPoint(), arrowCtrl.GetCurrentPosition(), transform.position, transform.position + boardLine);
 
-            float dist = Vector3.Distance(inter, transform.position);
+            float dist = Vector3.Distance(hitPoint, transform.position);
 
             // 중심으로부터의 거리에 따라 점수 계산
             int score = GetScoreWithDistance(dist);
 
             // 히트 카운트 배수 적용 하여 인게임 정보에 등록
-            InGameMgr.instance.AddModeScore(score * ac.GetHitCount());
+            InGameMgr.instance.AddModeScore(score * arrowCtrl.GetHitCount());
 
-            TargetRangeMgr.instance.CreateScore(transform.position + new Vector3(0, 1.0f, 0.5f), score, ac.GetHitCount());
+            TargetRangeMgr.instance.CreateScore(transform.position + new Vector3(0, 1.0f, 0.5f), score, arrowCtrl.GetHitCount());
 
-            if (ac.IsMaxWithAddPenetrateCount() == true)
+            if (arrowCtrl.IsMaxWithAddPenetrateCount() == true)
             {
-                ac.HoldToCollisionPosition();
+                arrowCtrl.HoldToCollisionPosition();
 
-                ac.ChangePositionToTargetBox(transform.position, transform.rotation.eulerAngles.y);
+                arrowCtrl.ChangePositionToTargetBox(transform.position, transform.rotation.eulerAngles.y);
 
                 coll.gameObject.transform.SetParent(transform);
                 InGameMgr.instance.DistroyLiveArrow(coll.gameObject, false);
@@ -74,7 +74,7 @@ public class TargetBoardCtrl : MonoBehaviour
             {
                 // 관통에 실패했을 경우 종이 과녁 파괴 데칼 세팅
                 _brokenDecal.SetActive(true);
-                _brokenDecal.transform.position = inter;
+                _brokenDecal.transform.position = hitPoint;
 
                 SoundMgr.Instance.PlayFX(SoundMgr.FXChannel.HIT_BOARD, 1.0f);
             }
