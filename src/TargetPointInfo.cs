@@ -20,8 +20,7 @@ public class TargetPointInfo : MonoBehaviour {
         Gizmos.DrawLine(transform.position, transform.position + transform.forward * 0.5f);
 
         // 회전 시작 각
-        Vector3 rotVec = Vector3.zero;
-        rotVec = MyUtil.RotateVectorYAngle(transform.forward, _angleStart);
+        Vector3 rotVec = MyUtil.RotateVectorYAngle(transform.forward, _angleStart);
         rotVec.Normalize();
         Gizmos.color = Color.blue;
         Gizmos.DrawLine(transform.position, transform.position + rotVec);
