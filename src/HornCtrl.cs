@@ -38,10 +38,10 @@ public class HornCtrl : MonoBehaviour
 	// 화살의 진행선이 뿔 폭 안을 지나는가
 	public bool GetArrowInSideHornLine(ArrowCtrl arrow)
 	{
-		Vector3 f = arrow.GetForward();
-		f.y = 0f;
-		Vector3 d = transform.position - arrow.GetCurrentPosition();
-		return Mathf.Abs(d.x * f.z - d.z * f.x) <= _sideWidth * f.magnitude;
+		Vector3 forward = arrow.GetForward();
+		forward.y = 0f;
+		Vector3 toHorn = transform.position - arrow.GetCurrentPosition();
+		return Mathf.Abs(toHorn.x * forward.z - toHorn.z * forward.x) <= _sideWidth * forward.magnitude;
 	}
 
 	public void BreakHorn(int arrowID)
