@@ -81,11 +81,11 @@ public class PlayerCtrl : MonoBehaviour
     public GameObject _firePosition;
     public GameObject _outPosition;
 
-    Vector3 _hidePosToFirePos;    //PC 시작위치에서 사격위치까지 이동해야하는 벡터
+    Vector3 _fireToHideVector;    //PC 시작위치에서 사격위치까지 이동해야하는 벡터
     /// <summary>
-    /// Fire position minus hide position, the exact opposite of _hidePosToFirePos.
+    /// Fire position minus hide position, the exact opposite of _fireToHideVector.
     /// </summary>
-    Vector3 _firePosToHidePos;
+    Vector3 _hideToFireVector;
     Vector3 _outPositionPoint;    
 
     Transform _playerTr;
@@ -290,8 +290,8 @@ public class PlayerCtrl : MonoBehaviour
         }
 
         //공격할 때 플레이어 이동할 벡터
-        _hidePosToFirePos = _hidePosition.transform.position - _firePosition.transform.position;
-        _firePosToHidePos = _firePosition.transform.position - _hidePosition.transform.position;
+        _fireToHideVector = _hidePosition.transform.position - _firePosition.transform.position;
+        _hideToFireVector = _firePosition.transform.position - _hidePosition.transform.position;
 
         //탈출 시 이동해야할 위치
         if (_outPosition != null)
@@ -549,7 +549,7 @@ public class PlayerCtrl : MonoBehaviour
         _nextTrajectoryLineActive = false;
 
         //공격 위치가 시작 위치와 같으면 배회하는 애니메이션 실행
-        if (_hidePosToFirePos.x == 0.0f && _hidePosToFirePos.z == 0.0f)
+        if (_fireToHideVector.x == 0.0f && _fireToHideVector.z == 0.0f)
         {
             _animator.SetBool("bSamePosition", true);
         }
@@ -924,14 +924,14 @@ public class PlayerCtrl : MonoBehaviour
         }
     }
 
-    public Vector3 GetHideToFirePos()
+    public Vector3 GetFireToHideVector()
     {
-        return _hidePosToFirePos;
+        return _fireToHideVector;
     }
 
-    public Vector3 GetFireToHidePos()
+    public Vector3 GetHideToFireVector()
     {
-        return _firePosToHidePos;
+        return _hideToFireVector;
     }
 
     public void SetPosition(Vector3 position)

@@ -44,7 +44,7 @@ public class PlayerState_DodgeBackward : StateMachineBehaviour
 
             float yAngle = _yStartAngle + _returnAngle * percent;
 
-            _pcCtrl.SetPositionAndRotation(_pcCtrl._firePosition.transform.position + _pcCtrl.GetHideToFirePos() * percent, Quaternion.Euler(_pcCtrl._hidePosition.transform.rotation.eulerAngles.x, yAngle, _pcCtrl._hidePosition.transform.rotation.eulerAngles.z));
+            _pcCtrl.SetPositionAndRotation(_pcCtrl._firePosition.transform.position + _pcCtrl.GetFireToHideVector() * percent, Quaternion.Euler(_pcCtrl._hidePosition.transform.rotation.eulerAngles.x, yAngle, _pcCtrl._hidePosition.transform.rotation.eulerAngles.z));
         }
     }
 

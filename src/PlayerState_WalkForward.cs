@@ -42,7 +42,7 @@ public class PlayerState_WalkForward : StateMachineBehaviour
             _walkTime = _walkAniTime;
         }
 
-        _pcCtrl.SetPosition(_pcCtrl._hidePosition.transform.position + _pcCtrl.GetFireToHidePos() * (_walkTime / _walkAniTime));
+        _pcCtrl.SetPosition(_pcCtrl._hidePosition.transform.position + _pcCtrl.GetHideToFireVector() * (_walkTime / _walkAniTime));
     }
 
     override public void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
