@@ -81,7 +81,7 @@ public class InGameMgr : MonoBehaviour
     //init
     public InGameMode _eInGameMode = InGameMode.Story;
     private InGameState _eInGameState = InGameState.Ready;
-    private float _eInGameStateTimer = 0.0f;
+    private float _stateTimer = 0.0f;
     private const float _readyTime = 2.0f;
     private const float _completeTime = 3.0f;
     private const float _overTime = 1.0f;
@@ -327,7 +327,7 @@ public class InGameMgr : MonoBehaviour
         _lightCtrl = _lightObject.GetComponent<Light>();
 
         _beforeLastClearLevel = DataMgr.Instance.GetLastClearLevel();
-        _eInGameStateTimer = 0;
+        _stateTimer = 0;
 	}
 	
     void Start()
@@ -1242,16 +1242,16 @@ public class InGameMgr : MonoBehaviour
 
     void SetStateTimer(float time)
     {
-        _eInGameStateTimer = time;
+        _stateTimer = time;
     }
 
     void StateTimer()
     {
-        if (_eInGameStateTimer > 0)
+        if (_stateTimer > 0)
         {
-            _eInGameStateTimer -= Time.deltaTime;
+            _stateTimer -= Time.deltaTime;
 
-            if (_eInGameStateTimer <= 0)
+            if (_stateTimer <= 0)
             {
                 switch (_eInGameState)
                 {
