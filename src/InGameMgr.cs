@@ -301,7 +301,7 @@ public class InGameMgr : MonoBehaviour
 
             case InGameMode.Defence:
                 {
-                    _currentLevel = -1;
+                    _currentLevel = (int)InGameMode.Defence;
                     _haveArrowCount.SetValue(DataMgr.Instance.GetGameSettingData((int)DataMgr.GameSetting.DefenceArrowCount));
 
                     _modeScore.SetValue(0);
@@ -310,7 +310,7 @@ public class InGameMgr : MonoBehaviour
 
             case InGameMode.TargetRange:
                 {
-                    _currentLevel = -2;
+                    _currentLevel = (int)InGameMode.TargetRange;
                     _haveArrowCount.SetValue(30);
 
                     _modeTimeLimit = 40.0f;
