@@ -1534,7 +1534,7 @@ public class InGameMgr : MonoBehaviour
 
     public float GetPlayTime()
     {
-        return (float)_playTime.GetValue();
+        return _playTime.GetValue();
     }
 
     public int GetCurrentLevel()
