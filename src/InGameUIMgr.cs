@@ -692,7 +692,7 @@ public class InGameUIMgr : MonoBehaviour
 
         _skillConcentrateGaugeImage = _skillConcentrateGauge.GetComponent<Image>();
 
-        for (int i = 0; i < 5; ++i)
+        for (int i = 0; i < (int)InGameMgr.SkillType.EndIdx; ++i)
         {
             InGameMgr.SkillType skillType = (InGameMgr.SkillType)i;
             if (DataMgr.Instance.GetSkillEnable(skillType))
@@ -1009,7 +1009,7 @@ public class InGameUIMgr : MonoBehaviour
                         && PluginMgr.Instance.RewardAdsReady() && InGameMgr.instance.IsUsedContinue() == false)
                     {
                         _rewardAdsButton.SetActive(true);
-                        _arrowFailaddArrowNumberCtrl.SetNumber(DataMgr.Instance.GetGameSettingData(14), 0);
+                        _arrowFailaddArrowNumberCtrl.SetNumber(DataMgr.Instance.GetGameSettingData((int)DataMgr.GameSetting.ContinueArrowCount), 0);
                     }
                     else
                     {
@@ -1121,7 +1121,7 @@ public class InGameUIMgr : MonoBehaviour
                     if (InGameMgr.instance.IsUsedContinue())
                     {
                         _addArrowPlus.SetActive(true);
-                        continueArrowPlus += DataMgr.Instance.GetGameSettingData(14);
+                        continueArrowPlus += DataMgr.Instance.GetGameSettingData((int)DataMgr.GameSetting.ContinueArrowCount);
                         _addArrowNumberCtrl.SetNumber(continueArrowPlus, 0);
                     }
 
@@ -1454,7 +1454,7 @@ public class InGameUIMgr : MonoBehaviour
 
                 int newOpenSkill = DataMgr.Instance.GetOpenSkillInClearLevel(checkOpenLevel);
 
-                if (newOpenSkill != 5)
+                if (newOpenSkill != (int)InGameMgr.SkillType.EndIdx)
                 {
                     _skillOpenIconBGImage.sprite = _skillIconSpriteListCtrl.GetSkillIconBGSprite(newOpenSkill);
 
@@ -1926,7 +1926,7 @@ public class InGameUIMgr : MonoBehaviour
 
                 int newOpenSkill = DataMgr.Instance.GetOpenSkillInClearLevel(InGameMgr.instance.GetCurrentLevel());
 
-                if (newOpenSkill != 5)
+                if (newOpenSkill != (int)InGameMgr.SkillType.EndIdx)
                 {
                     _playerLevelUpEffect.SetActive(true);
                     SoundMgr.Instance.PlayFX(3, 1f);
@@ -1969,7 +1969,7 @@ public class InGameUIMgr : MonoBehaviour
             {
                 int newOpenSkill = InGameMgr.instance.GetLevelUpInfo().newOpenSkill;
 
-                if (newOpenSkill != 5)
+                if (newOpenSkill != (int)InGameMgr.SkillType.EndIdx)
                 {
                     _skillIconImg.sprite = _skillIconSpriteListCtrl.GetSkillIconSprite(newOpenSkill, 0);
                     _skillIconBGImg.sprite = _skillIconSpriteListCtrl.GetSkillIconBGSprite(newOpenSkill);
