@@ -1101,7 +1101,7 @@ public class InGameUIMgr : MonoBehaviour
                         _modeCurrentScoreNumberMgr.SetNumber(InGameMgr.instance.GetModeScore(), 0);
 
                         if (_modeRecordChangeInfo.highestRank == false
-                            && (float)DataMgr.Instance.GetLastClearLevel() < (float)DataMgr.Instance.GetMaxLevel() * 0.6f)
+                            && DataMgr.Instance.GetLastClearLevel() < DataMgr.Instance.GetMaxLevel() * 0.6f)
                         {
                             _defenceTipText.SetActive(true);
                         }
