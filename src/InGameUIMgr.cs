@@ -1142,10 +1142,10 @@ public class InGameUIMgr : MonoBehaviour
                     _timeScoreNumberMgr.SetNumber(DataMgr.Instance.GetTimeScore(curPlayTime), 0);
 
                    
-                    MyNumber starHaveArrowNumber = _arrowCountStar_haveArrowNumber.GetComponent<MyNumber>();
-                    starHaveArrowNumber.SetNumber(InGameMgr.instance.GetMaxArrowCount() - DataMgr.Instance.GetStageStarConditionUseArrowCount(InGameMgr.instance.GetCurrentLevel()), 0);
-                    starHaveArrowNumber = _arrowCountStar_maxArrowNumber.GetComponent<MyNumber>();
-                    starHaveArrowNumber.SetNumber(InGameMgr.instance.GetMaxArrowCount(), 0);
+                    MyNumber popupNumber = _arrowCountStar_haveArrowNumber.GetComponent<MyNumber>();
+                    popupNumber.SetNumber(InGameMgr.instance.GetMaxArrowCount() - DataMgr.Instance.GetStageStarConditionUseArrowCount(InGameMgr.instance.GetCurrentLevel()), 0);
+                    popupNumber = _arrowCountStar_maxArrowNumber.GetComponent<MyNumber>();
+                    popupNumber.SetNumber(InGameMgr.instance.GetMaxArrowCount(), 0);
 
                     if (InGameMgr.instance.GetMaxArrowCount() - InGameMgr.instance.GetHaveArrowCount() + continueArrowPlus <= DataMgr.Instance.GetStageStarConditionUseArrowCount(InGameMgr.instance.GetCurrentLevel()))
                     {
@@ -1157,10 +1157,10 @@ public class InGameUIMgr : MonoBehaviour
                     }
 
                     int limitTimeSeconds = DataMgr.Instance.GetStageStarConditionPlaySecond(InGameMgr.instance.GetCurrentLevel());
-                    starHaveArrowNumber = _timeLimitStar_MinNumber.GetComponent<MyNumber>();
-                    starHaveArrowNumber.SetNumber(limitTimeSeconds / 60, 0);
-                    starHaveArrowNumber = _timeLimitStar_SecNumber.GetComponent<MyNumber>();
-                    starHaveArrowNumber.SetNumber(limitTimeSeconds % 60, 0);
+                    popupNumber = _timeLimitStar_MinNumber.GetComponent<MyNumber>();
+                    popupNumber.SetNumber(limitTimeSeconds / 60, 0);
+                    popupNumber = _timeLimitStar_SecNumber.GetComponent<MyNumber>();
+                    popupNumber.SetNumber(limitTimeSeconds % 60, 0);
 
                     if (curPlayTime <= limitTimeSeconds)
                     {
@@ -1171,21 +1171,21 @@ public class InGameUIMgr : MonoBehaviour
                         _timeLimitStarCheck.SetActive(false);
                     }
 
-                    starHaveArrowNumber = _bestArrowHave.GetComponent<MyNumber>();
+                    popupNumber = _bestArrowHave.GetComponent<MyNumber>();
                     InGameMgr.BeforeLevelBestScore beforeInfo = InGameMgr.instance.GetBeforeBestRecord();
 
-                    starHaveArrowNumber.SetNumber(InGameMgr.instance.GetMaxArrowCount() - beforeInfo.useArrow, 0);
-                    starHaveArrowNumber = _bestArrowMax.GetComponent<MyNumber>();
-                    starHaveArrowNumber.SetNumber(InGameMgr.instance.GetMaxArrowCount(), 0);
+                    popupNumber.SetNumber(InGameMgr.instance.GetMaxArrowCount() - beforeInfo.useArrow, 0);
+                    popupNumber = _bestArrowMax.GetComponent<MyNumber>();
+                    popupNumber.SetNumber(InGameMgr.instance.GetMaxArrowCount(), 0);
                     _bestArrowScoreNumberMgr.SetNumber(DataMgr.Instance.GetArrowScore(beforeInfo.useArrow), 0);
 
                     min = (int)beforeInfo.clearTime / 60;
-                    starHaveArrowNumber = _bestTimeMin.GetComponent<MyNumber>();
-                    starHaveArrowNumber.SetNumber(min, 0);
+                    popupNumber = _bestTimeMin.GetComponent<MyNumber>();
+                    popupNumber.SetNumber(min, 0);
                     sec = (int)beforeInfo.clearTime % 60;
                     msec = (int)(beforeInfo.clearTime * 100) % 100;
-                    starHaveArrowNumber = _bestTimeSec.GetComponent<MyNumber>();
-                    starHaveArrowNumber.SetNumber(sec, msec);
+                    popupNumber = _bestTimeSec.GetComponent<MyNumber>();
+                    popupNumber.SetNumber(sec, msec);
                     _bestTimeScoreNumberMgr.SetNumber(DataMgr.Instance.GetTimeScore(beforeInfo.clearTime), 0);
 
 
