@@ -376,18 +376,18 @@ public class InGameUIMgr : MonoBehaviour
     {
         CanvasScaler canvasScaler = GetComponent<CanvasScaler>();
 
-        float refResoulution_1 = canvasScaler.referenceResolution.y / canvasScaler.referenceResolution.x;
+        float referenceRatio = canvasScaler.referenceResolution.y / canvasScaler.referenceResolution.x;
 
         float cur_width = Screen.width;
         float cur_height = Screen.height;
 
-        float refResoulution_2 = cur_height / cur_width;
+        float screenRatio = cur_height / cur_width;
 
-        if (refResoulution_2 > refResoulution_1)
+        if (screenRatio > referenceRatio)
         {
             canvasScaler.matchWidthOrHeight = 0.25f;
         }
-        else if (refResoulution_2 < refResoulution_1)
+        else if (screenRatio < referenceRatio)
         {
             canvasScaler.matchWidthOrHeight = 1.0f;
         }
