@@ -1430,7 +1430,7 @@ public class InGameUIMgr : MonoBehaviour
             if (checkOpenLevel != -1)
             {
                 int count = checkOpenLevel - curCheckSkillFirstLevel + 1;
-                float indevLen = _playerIconRunLength / count;
+                float levelInterval = _playerIconRunLength / count;
 
                 int levelIdx = InGameMgr.instance.GetCurrentLevel() - curCheckSkillFirstLevel;
 
@@ -1439,15 +1439,15 @@ public class InGameUIMgr : MonoBehaviour
                     GameObject addPoint = Instantiate(_skillOpenLevelPoint, _skillOpenLevelPoint.transform.parent);
                     RectTransform addPointRT = addPoint.GetComponent<RectTransform>();
 
-                    float x = _playerIconCursirFirstX + indevLen * (i + 1);
+                    float x = _playerIconCursirFirstX + levelInterval * (i + 1);
 
                     addPointRT.anchoredPosition3D = new Vector3(x, _skillOpenLevelPointRT.anchoredPosition3D.y, _skillOpenLevelPointRT.anchoredPosition3D.z);
                     addPoint.SetActive(true);
                 }
 
-                MyUtil.InitValueWithTimeRatio(ref _playerLevelEffectInfo, indevLen * levelIdx, indevLen * (levelIdx + 1), 1, 0.2f, 0, 0);
-                _playerIconCursirRT.anchoredPosition3D = new Vector3(_playerIconCursirFirstX + indevLen * levelIdx, _playerIconCursirRT.anchoredPosition3D.y, _playerIconCursirRT.anchoredPosition3D.z);
-                _playerExpBarImage.fillAmount = indevLen * levelIdx / _playerIconRunLength;
+                MyUtil.InitValueWithTimeRatio(ref _playerLevelEffectInfo, levelInterval * levelIdx, levelInterval * (levelIdx + 1), 1, 0.2f, 0, 0);
+                _playerIconCursirRT.anchoredPosition3D = new Vector3(_playerIconCursirFirstX + levelInterval * levelIdx, _playerIconCursirRT.anchoredPosition3D.y, _playerIconCursirRT.anchoredPosition3D.z);
+                _playerExpBarImage.fillAmount = levelInterval * levelIdx / _playerIconRunLength;
 
                 _playerLevelEffectInfo._isChanging = false;
                 _clearEffectDone = false;
