@@ -13,7 +13,7 @@ public class TutorialMgr : Singleton<TutorialMgr>
 
 	public static TutorialMgr Instance
 	{
-		get { return (TutorialMgr)mInstance; }
+		get { return mInstance; }
 		set { mInstance = value; }
 	}
 
