@@ -37,7 +37,7 @@ public class MyGameCenterMgr : Singleton<MyGameCenterMgr>
         }
         get
         {
-            return (MyGameCenterMgr)Singleton<MyGameCenterMgr>.mInstance;
+            return Singleton<MyGameCenterMgr>.mInstance;
         }
     }
 

@@ -45,7 +45,7 @@ public class PluginMgr : Singleton<PluginMgr>
 	{
 		get
 		{
-			return mInstance as PluginMgr;
+			return mInstance;
 		}
 		set
 		{
