@@ -42,8 +42,8 @@ public class SoundMgr : Singleton<SoundMgr>
 
 	AudioSource		_audioBGM;
 
-	int[] _addList = new int[30];
-	float[] _addListVolume = new float[30];
+	int[] _addList = new int[_maxFXCount];
+	float[] _addListVolume = new float[_maxFXCount];
 	int _addCount = 0;
 
 	int _currentBGMID = -1;
