@@ -156,7 +156,7 @@ public class SoundMgr : Singleton<SoundMgr>
 		{
 			if (_dicSoundList.ContainsKey(nID))
 			{
-				int nMin = _arrSource.Length;
+				int nSourceIndex = _arrSource.Length;
 				int nNullIndex = _arrSource.Length;
 				for (int i = 0; i < _arrSource.Length; i++)
 				{
@@ -167,24 +167,24 @@ public class SoundMgr : Singleton<SoundMgr>
 					}
 					else if (_arrSource[i].isPlaying == false)
 					{
-						nMin = i;
+						nSourceIndex = i;
 						break;
 					}
 				}
 
-				if (nMin == _arrSource.Length && nNullIndex < _arrSource.Length)
+				if (nSourceIndex == _arrSource.Length && nNullIndex < _arrSource.Length)
 				{
 					_arrSource[nNullIndex] = gameObject.AddComponent<AudioSource>();
-					nMin = nNullIndex;
+					nSourceIndex = nNullIndex;
 				}
 
-				if (nMin < _arrSource.Length)
+				if (nSourceIndex < _arrSource.Length)
 				{
-					_arrPlaySourceID[nMin] = nID;
-					_arrSource[nMin].loop = _dicSoundList[nID]._bRepeat;
-					_arrSource[nMin].clip = GetAudioClip(nID);
-					_arrSource[nMin].volume = volume;
-					_arrSource[nMin].Play();
+					_arrPlaySourceID[nSourceIndex] = nID;
+					_arrSource[nSourceIndex].loop = _dicSoundList[nID]._bRepeat;
+					_arrSource[nSourceIndex].clip = GetAudioClip(nID);
+					_arrSource[nSourceIndex].volume = volume;
+					_arrSource[nSourceIndex].Play();
 				}
 			}
 		}
