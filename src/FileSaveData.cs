@@ -485,7 +485,7 @@ public class FileSaveData
         try
         {
             //==================================================
-            binWriter.Write((int)GameVersion._nOptionDataFileVersion);
+            binWriter.Write(GameVersion._nOptionDataFileVersion);
             binWriter.Write(_bgmFlag);
             binWriter.Write(_fxFlag);
             binWriter.Write(_shadowFlag);
