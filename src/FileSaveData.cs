@@ -119,7 +119,7 @@ public class FileSaveData
         _pcData._openSkinList = new List<SInt>();
         _pcData._openSkinList.Add(new SInt(0));
 
-		_skillSelectInfo = new List<int>[5];
+		_skillSelectInfo = new List<int>[(int)InGameMgr.SkillType.EndIdx];
 		for (int i = 0; i < _skillSelectInfo.Length; i++)
 		{
 			_skillSelectInfo[i] = new List<int>();

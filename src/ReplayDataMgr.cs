@@ -81,7 +81,7 @@ public class ReplayDataMgr
         InitInfoData(levelCount);
         LoadInfoFile();
 
-        _dataHead.skillLevelArr = new int[5];
+        _dataHead.skillLevelArr = new int[(int)InGameMgr.SkillType.EndIdx];
 
         MoveBeforeFiles();
     }
