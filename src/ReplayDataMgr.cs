@@ -306,13 +306,13 @@ public class ReplayDataMgr
     {
         if (_recordCancel == false)
         {
-            ReplayData arrData;
-            arrData.playTime = playTime;
-            arrData.type = type;
-            arrData.subType = subType;
-            arrData.data = data;
+            ReplayData replayData;
+            replayData.playTime = playTime;
+            replayData.type = type;
+            replayData.subType = subType;
+            replayData.data = data;
 
-            _dataList.Add(arrData);
+            _dataList.Add(replayData);
         }
     }
 
