@@ -11,15 +11,15 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 		{
 			if (_instance == null)
 			{
-				GameObject obj = GameObject.Find(typeof(T).Name);
-				if (obj != null)
+				GameObject go = GameObject.Find(typeof(T).Name);
+				if (go != null)
 				{
-					_instance = obj.GetComponent<T>();
+					_instance = go.GetComponent<T>();
 				}
 				if (_instance == null)
 				{
-					obj = new GameObject(typeof(T).Name);
-					_instance = obj.AddComponent<T>();
+					go = new GameObject(typeof(T).Name);
+					_instance = go.AddComponent<T>();
 				}
 				DontDestroyOnLoad(_instance.gameObject);
 			}
