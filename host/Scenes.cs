@@ -195,7 +195,7 @@ public static class Scenes
 		medalIcons._iconSpiriteArr = new Sprite[Mathf.Max(data.GetDefenceRankCount(), data.GetStoryRankCount())];
 
 		SkillIconSpriteList skillIcons = Root<SkillIconSpriteList>("SkillIconSpriteList");
-		Sprite[][] skillArr = new Sprite[5][];
+		Sprite[][] skillArr = new Sprite[(int)InGameMgr.SkillType.EndIdx][];
 		for (int i = 0; i < skillArr.Length; i++)
 			skillArr[i] = new Sprite[(i < data.GetSkillInfoDataLength() ? data.GetSkillInfoDataLenthWithSkillType(i) : 0) + 1];
 		skillIcons._iconSpriteArr_DetailedAngle = skillArr[(int)InGameMgr.SkillType.DetailedAngle];
