@@ -544,7 +544,7 @@ public static class Scenes
 		return ctrl;
 	}
 
-	// NPC layouts per story level: each kind of NPC stands where its job can meet it. BuildLevel has placed
+	// NPC layouts per story level: each kind of NPC stands where its behaviour comes into play. BuildLevel has placed
 	// NPC_0 at (0,0,8) and NPC_1 at (0,0,12) (sleeping, on the player's straight line); a layout turns them into its kinds
 	// and adds others.
 	//   1 a patrolling NPC with sight (NPC_0, between (-3,0,7) and (3,0,7)); it sees the player from the east end
