@@ -214,10 +214,10 @@ public class MyGameCenterMgr : Singleton<MyGameCenterMgr>
         }
     }
 
-    public void RecordAchievement(string achievID, float p)
+    public void RecordAchievement(string achievID, float progress)
     {
         // This class always passes 100, which Play Games treats as unlocked; no callback is given,
         // so the result is not observed.
-        PlayGamesPlatform.Instance.ReportProgress(achievID, p, null);
+        PlayGamesPlatform.Instance.ReportProgress(achievID, progress, null);
     }
 }
