@@ -511,7 +511,7 @@ public class MainMenuMgr : MonoBehaviour
     {
         if (!_skinShopInfo.isOpen)
         {
-            OpenSkillBuyUI();
+            OpenSkinBuyUI();
             _skinShopInfo.currentSkinIdx.SetValue(DataMgr.Instance.GetSelectedSkin());
             _skinShopInfo.isOpen = true;
             SetCurrentSkinInfo();
@@ -520,7 +520,7 @@ public class MainMenuMgr : MonoBehaviour
         }
         else
         {
-            CloseSkillBuyUI();
+            CloseSkinBuyUI();
             _skinShopInfo.isOpen = false;
 
             //팝업창이 끝나는 시점에 클릭음이 나도록 설정
@@ -645,7 +645,7 @@ public class MainMenuMgr : MonoBehaviour
         SyncSkinShopButton();
     }
 
-    public void OpenSkillBuyUI()
+    public void OpenSkinBuyUI()
     {
         float first = -0.07f;
         float second = 0.4f;
@@ -696,7 +696,7 @@ public class MainMenuMgr : MonoBehaviour
         _skinShopTitleMoving.DeleteNoticeMovingEnd(NoticeSkinShopCloseAniEnd);
     }
 
-    public void CloseSkillBuyUI()
+    public void CloseSkinBuyUI()
     {
         float first = 0.4f;
         float second = -0.07f;
