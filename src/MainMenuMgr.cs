@@ -288,15 +288,15 @@ public class MainMenuMgr : MonoBehaviour
             _noAdsButton.SetActive(true);
 
         CanvasScaler canvasScaler = _mainCanvas.GetComponent<CanvasScaler>();
-        float onePer = canvasScaler.referenceResolution.y / canvasScaler.referenceResolution.x;
+        float referencePer = canvasScaler.referenceResolution.y / canvasScaler.referenceResolution.x;
 
-        float second = (float)Screen.width;
-        float first = (float)Screen.height;
-        float currentPer = first / second;
+        float screenWidth = Screen.width;
+        float screenHeight = Screen.height;
+        float currentPer = screenHeight / screenWidth;
 
-        if (currentPer > onePer)
+        if (currentPer > referencePer)
             canvasScaler.matchWidthOrHeight = 0.25f;
-        else if (currentPer < onePer)
+        else if (currentPer < referencePer)
             canvasScaler.matchWidthOrHeight = 1f;
 
         //managing main menu ctrl (move) 
