@@ -647,41 +647,41 @@ public class MainMenuMgr : MonoBehaviour
 
     public void OpenSkinBuyUI()
     {
-        float first = -0.07f;
-        float second = 0.4f;
+        float menuElasticRatio = -0.07f;
+        float menuElasticTiming = 0.4f;
 
-        float firstInner = 0.4f;
-        float secondInner = 0.07f;
-        float thirdInner = 0.6f;
+        float shopDelay = 0.4f;
+        float shopElasticRatio = 0.07f;
+        float shopElasticTiming = 0.6f;
 
-        _gamePlayInfoMoving.StartMove(1, 0.0f, first, second);
-        _skillButtonMoving.StartMove(1, 0.0f, first, second);
-        _replayButtonMoving.StartMove(1, 0.0f, first, second);
-        _gameCenterButtonMoving.StartMove(1, 0.0f, first, second);
-        _catoonButtonMoving.StartMove(1, 0.0f, first, second);
+        _gamePlayInfoMoving.StartMove(1, 0.0f, menuElasticRatio, menuElasticTiming);
+        _skillButtonMoving.StartMove(1, 0.0f, menuElasticRatio, menuElasticTiming);
+        _replayButtonMoving.StartMove(1, 0.0f, menuElasticRatio, menuElasticTiming);
+        _gameCenterButtonMoving.StartMove(1, 0.0f, menuElasticRatio, menuElasticTiming);
+        _catoonButtonMoving.StartMove(1, 0.0f, menuElasticRatio, menuElasticTiming);
 
         if(_storyLevelListMovingCtrl.GetCurrentPosition() == 1)
         {
-            _storyLevelListMovingCtrl.StartMove(0, 0, first, second);
+            _storyLevelListMovingCtrl.StartMove(0, 0, menuElasticRatio, menuElasticTiming);
         }
         else
         {
-            _defnecModeInfoMovingCtrl.StartMove(1, 0.0f, first, second);
-            _storyModeInfoMovingCtrl.StartMove(1, 0.0f, first, second);
+            _defnecModeInfoMovingCtrl.StartMove(1, 0.0f, menuElasticRatio, menuElasticTiming);
+            _storyModeInfoMovingCtrl.StartMove(1, 0.0f, menuElasticRatio, menuElasticTiming);
         }
 
         _skinShopTitleMoving.DeleteNoticeMovingEnd(NoticeSkinShopCloseAniEnd);
         _skinShopTitleMoving.SetPosition(0);
-        _skinShopTitleMoving.StartMove(1, firstInner, secondInner, thirdInner);
+        _skinShopTitleMoving.StartMove(1, shopDelay, shopElasticRatio, shopElasticTiming);
         
         _skinShopBuySelectMoving.SetPosition(0);
-        _skinShopBuySelectMoving.StartMove(1, firstInner, secondInner, thirdInner);
+        _skinShopBuySelectMoving.StartMove(1, shopDelay, shopElasticRatio, shopElasticTiming);
 
         _skinShopLeftMoving.SetPosition(0);
-        _skinShopLeftMoving.StartMove(1, firstInner, secondInner, thirdInner);
+        _skinShopLeftMoving.StartMove(1, shopDelay, shopElasticRatio, shopElasticTiming);
 
         _skinShopRightMoving.SetPosition(0);
-        _skinShopRightMoving.StartMove(1, firstInner, secondInner, thirdInner);
+        _skinShopRightMoving.StartMove(1, shopDelay, shopElasticRatio, shopElasticTiming);
 
         _skinShop.SetActive(true);
 
@@ -698,26 +698,26 @@ public class MainMenuMgr : MonoBehaviour
 
     public void CloseSkinBuyUI()
     {
-        float first = 0.4f;
-        float second = -0.07f;
-        float third = 0.4f;
+        float shopDelay = 0.4f;
+        float shopElasticRatio = -0.07f;
+        float shopElasticTiming = 0.4f;
 
-        float firstInner = first + 0.4f;
-        float secondInner = 0.07f;
-        float thirdInner = 0.6f;
+        float menuDelay = shopDelay + 0.4f;
+        float menuElasticRatio = 0.07f;
+        float menuElasticTiming = 0.6f;
 
-        _gamePlayInfoMoving.StartMove(0, firstInner, secondInner, thirdInner);
-        _skillButtonMoving.StartMove(0, firstInner, secondInner, thirdInner);
-        _replayButtonMoving.StartMove(0, firstInner, secondInner, thirdInner);
-        _gameCenterButtonMoving.StartMove(0, firstInner, secondInner, thirdInner);
-        _catoonButtonMoving.StartMove(0, firstInner, secondInner, thirdInner);
-        _defnecModeInfoMovingCtrl.StartMove(0, firstInner, secondInner, thirdInner);
-        _storyModeInfoMovingCtrl.StartMove(0, firstInner, secondInner, thirdInner);
+        _gamePlayInfoMoving.StartMove(0, menuDelay, menuElasticRatio, menuElasticTiming);
+        _skillButtonMoving.StartMove(0, menuDelay, menuElasticRatio, menuElasticTiming);
+        _replayButtonMoving.StartMove(0, menuDelay, menuElasticRatio, menuElasticTiming);
+        _gameCenterButtonMoving.StartMove(0, menuDelay, menuElasticRatio, menuElasticTiming);
+        _catoonButtonMoving.StartMove(0, menuDelay, menuElasticRatio, menuElasticTiming);
+        _defnecModeInfoMovingCtrl.StartMove(0, menuDelay, menuElasticRatio, menuElasticTiming);
+        _storyModeInfoMovingCtrl.StartMove(0, menuDelay, menuElasticRatio, menuElasticTiming);
 
-        _skinShopTitleMoving.StartMove(0, first, second, third);
-        _skinShopBuySelectMoving.StartMove(0, first, second, third);
-        _skinShopLeftMoving.StartMove(0, first, second, third);
-        _skinShopRightMoving.StartMove(0, first, second, third);
+        _skinShopTitleMoving.StartMove(0, shopDelay, shopElasticRatio, shopElasticTiming);
+        _skinShopBuySelectMoving.StartMove(0, shopDelay, shopElasticRatio, shopElasticTiming);
+        _skinShopLeftMoving.StartMove(0, shopDelay, shopElasticRatio, shopElasticTiming);
+        _skinShopRightMoving.StartMove(0, shopDelay, shopElasticRatio, shopElasticTiming);
 
         _skinShopTitleMoving.AddNoticeMovingEnd(NoticeSkinShopCloseAniEnd);
 
@@ -726,35 +726,35 @@ public class MainMenuMgr : MonoBehaviour
 
     public void OpenStoryModeLevelList()
     {
-        float first = -0.07f;
-        float second = 0.4f;
+        float modeInfoElasticRatio = -0.07f;
+        float modeInfoElasticTiming = 0.4f;
 
-        float firstInner = 0.2f;
-        float secondInner = 0.07f;
-        float thirdInner = 0.6f;
+        float listDelay = 0.2f;
+        float listElasticRatio = 0.07f;
+        float listElasticTiming = 0.6f;
 
-        _defnecModeInfoMovingCtrl.StartMove(1, 0.0f, first, second);
-        _storyModeInfoMovingCtrl.StartMove(1, 0.0f, first, second);
+        _defnecModeInfoMovingCtrl.StartMove(1, 0.0f, modeInfoElasticRatio, modeInfoElasticTiming);
+        _storyModeInfoMovingCtrl.StartMove(1, 0.0f, modeInfoElasticRatio, modeInfoElasticTiming);
 
-        _storyLevelListMovingCtrl.StartMove(1, firstInner, secondInner, thirdInner);
+        _storyLevelListMovingCtrl.StartMove(1, listDelay, listElasticRatio, listElasticTiming);
 
         SoundMgr.Instance.PlayFX(4, 1.0f);
     }
 
     public void CloseStoryModeLevelList()
     {
-        float first = 0.2f;
-        float second = 0.07f;
-        float third = 0.6f;
+        float modeInfoDelay = 0.2f;
+        float modeInfoElasticRatio = 0.07f;
+        float modeInfoElasticTiming = 0.6f;
 
-        float firstInner = 0f;
-        float secondInner = -0.1f;
-        float thirdInner = 0.4f;
+        float listDelay = 0f;
+        float listElasticRatio = -0.1f;
+        float listElasticTiming = 0.4f;
 
-        _defnecModeInfoMovingCtrl.StartMove(0, first, second, third);
-        _storyModeInfoMovingCtrl.StartMove(0, first, second, third);
+        _defnecModeInfoMovingCtrl.StartMove(0, modeInfoDelay, modeInfoElasticRatio, modeInfoElasticTiming);
+        _storyModeInfoMovingCtrl.StartMove(0, modeInfoDelay, modeInfoElasticRatio, modeInfoElasticTiming);
 
-        _storyLevelListMovingCtrl.StartMove(0, firstInner, secondInner, thirdInner);
+        _storyLevelListMovingCtrl.StartMove(0, listDelay, listElasticRatio, listElasticTiming);
 
         SoundMgr.Instance.PlayFX(4, 1.0f);
     }
