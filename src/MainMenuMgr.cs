@@ -516,7 +516,7 @@ public class MainMenuMgr : MonoBehaviour
             _skinShopInfo.isOpen = true;
             SetCurrentSkinInfo();
 
-           SoundMgr.Instance.PlayFX(4, 1.0f);
+           SoundMgr.Instance.PlayFX(SoundDefine.FX.BUTTON_EFFECT, 1.0f);
         }
         else
         {
@@ -524,7 +524,7 @@ public class MainMenuMgr : MonoBehaviour
             _skinShopInfo.isOpen = false;
 
             //팝업창이 끝나는 시점에 클릭음이 나도록 설정
-            StartCoroutine(DelaySound(0.4f, 4));
+            StartCoroutine(DelaySound(0.4f, SoundDefine.FX.BUTTON_EFFECT));
         }
     }
 
@@ -738,7 +738,7 @@ public class MainMenuMgr : MonoBehaviour
 
         _storyLevelListMovingCtrl.StartMove(1, listDelay, listElasticRatio, listElasticTiming);
 
-        SoundMgr.Instance.PlayFX(4, 1.0f);
+        SoundMgr.Instance.PlayFX(SoundDefine.FX.BUTTON_EFFECT, 1.0f);
     }
 
     public void CloseStoryModeLevelList()
@@ -756,7 +756,7 @@ public class MainMenuMgr : MonoBehaviour
 
         _storyLevelListMovingCtrl.StartMove(0, listDelay, listElasticRatio, listElasticTiming);
 
-        SoundMgr.Instance.PlayFX(4, 1.0f);
+        SoundMgr.Instance.PlayFX(SoundDefine.FX.BUTTON_EFFECT, 1.0f);
     }
 
     void Update()
@@ -1103,7 +1103,7 @@ public class MainMenuMgr : MonoBehaviour
 
         SetActiveGPGSButton(false);
 
-        SoundMgr.Instance.PlayFX(4, 1.0f);
+        SoundMgr.Instance.PlayFX(SoundDefine.FX.BUTTON_EFFECT, 1.0f);
     }
 
 //팝업창 닫을 때
@@ -1138,7 +1138,7 @@ public class MainMenuMgr : MonoBehaviour
             _currentPopupType = PopupType.None;
             _popupState = PopupState.Close;
 
-            SoundMgr.Instance.PlayFX(4, 1.0f);
+            SoundMgr.Instance.PlayFX(SoundDefine.FX.BUTTON_EFFECT, 1.0f);
         }
     }
     

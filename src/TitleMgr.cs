@@ -118,7 +118,7 @@ public class TitleMgr : MonoBehaviour
 		_selectBloodEffectPopupCtrl.SetScale(0);
 		_selectBloodEffectPopupCtrl.StartScale(1, 0, 0.05f, 0.75f);
 		_selectBloodEffectPopup.SetActive(true);
-		SoundMgr.Instance.PlayFX(4);
+		SoundMgr.Instance.PlayFX(SoundDefine.FX.BUTTON_EFFECT);
 	}
 
 	public void NoticeSelectBloodEffectPopupEnd()
@@ -130,7 +130,7 @@ public class TitleMgr : MonoBehaviour
 	{
 		_selectBloodEffectPopupCtrl.AddNoticeScaleEnd(NoticeSelectBloodEffectPopupEnd);
 		_selectBloodEffectPopupCtrl.StartScale(0, 0, -0.05f, 0.3f);
-		SoundMgr.Instance.PlayFX(4);
+		SoundMgr.Instance.PlayFX(SoundDefine.FX.BUTTON_EFFECT);
 	}
 
 
@@ -153,7 +153,7 @@ public class TitleMgr : MonoBehaviour
 			_exitPopupCtrl.AddNoticeScaleEnd(NoticeExitPopupEnd);
 			_exitPopupCtrl.StartScale(0, 0, -0.05f, 0.3f);
 		}
-		SoundMgr.Instance.PlayFX(4);
+		SoundMgr.Instance.PlayFX(SoundDefine.FX.BUTTON_EFFECT);
 	}
 
 	public void StartShootLogo()
@@ -208,7 +208,7 @@ public class TitleMgr : MonoBehaviour
 				_touchScreen.SetActive(false);
 				GoNextScene();
 			}
-			SoundMgr.Instance.PlayFX(4);
+			SoundMgr.Instance.PlayFX(SoundDefine.FX.BUTTON_EFFECT);
 			_goTouch = true;
 		}
 
