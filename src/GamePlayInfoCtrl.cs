@@ -47,7 +47,7 @@ public class GamePlayInfoCtrl : MonoBehaviour
 
     public GameObject _storyStarInfo;   // 스토리 모드에서 얻은 별을 표시하는 오브젝트
     public GameObject _storyStarText;   // 스토리 모드에서 얻은 별을 표시하는 텍스트
-    private Text _storyStartTextCtrl;
+    private Text _storyStarTextCtrl;
 
     public GameObject _storyMedalInfo;
     public GameObject _storyNextMedal;  // 스토리 모드에서 다음에 얻을 수 있는 메달
@@ -85,7 +85,7 @@ public class GamePlayInfoCtrl : MonoBehaviour
         _storyNextSkillIconImg = _storyNextSkillIcon.GetComponent<Image>();
         _storyNextSkillTextCtrl = _storyNextSkillText.GetComponent<Text>();
 
-        _storyStartTextCtrl = _storyStarText.GetComponent<Text>();
+        _storyStarTextCtrl = _storyStarText.GetComponent<Text>();
 
         _storyMedalCtrl = _storyNextMedal.GetComponent<ModeMedalCtrl>();
         _storyNextMedalTextCtrl = _storyNextMedalText.GetComponent<Text>();
@@ -198,8 +198,8 @@ public class GamePlayInfoCtrl : MonoBehaviour
             // 최대 별 얻지 못함
             else
             {
-                _storyStartTextCtrl.text = GetInfoString(GamePlayInfoType.StoryStarInfo);
-                _storyStartTextCtrl.font = DataMgr.Instance._multiLangMgr.GetFont();
+                _storyStarTextCtrl.text = GetInfoString(GamePlayInfoType.StoryStarInfo);
+                _storyStarTextCtrl.font = DataMgr.Instance._multiLangMgr.GetFont();
                 _storyStarInfo.SetActive(true);
             }
         }
@@ -243,7 +243,7 @@ public class GamePlayInfoCtrl : MonoBehaviour
         // Empties the shared builder; without this, text from the previous call would stay in
         // front of the new message.
         _infoTextBuilder.Remove(0, _infoTextBuilder.Length);
-        int tempValue = 0;
+        int nextRankScore = 0;
         switch(type)
         {
             case GamePlayInfoType.DefenceActivate:
@@ -255,11 +255,11 @@ public class GamePlayInfoCtrl : MonoBehaviour
                 _infoTextBuilder.AppendFormat(DataMgr.Instance._multiLangMgr.GetString(30030));
                 break;
             case GamePlayInfoType.DefenceMedal:
-                tempValue = DataMgr.Instance.GetDefenceRankScore(DataMgr.Instance.GetDefenceRank() + 1);
+                nextRankScore = DataMgr.Instance.GetDefenceRankScore(DataMgr.Instance.GetDefenceRank() + 1);
                 // Points to the next defence medal: the threshold of rank + 1 minus the best
                 // score, e.g. 5000 - 3200 = 1800. ResetInfo asks for this only below the top rank,
                 // so rank + 1 is a valid rank index.
-                _infoTextBuilder.AppendFormat(DataMgr.Instance._multiLangMgr.GetString(30019), tempValue - DataMgr.Instance.GetDefenceLevelScore(0));
+                _infoTextBuilder.AppendFormat(DataMgr.Instance._multiLangMgr.GetString(30019), nextRankScore - DataMgr.Instance.GetDefenceLevelScore(0));
                 break;
             case GamePlayInfoType.DefenceHighestMedal:
                 _infoTextBuilder.AppendFormat(DataMgr.Instance._multiLangMgr.GetString(30018));
@@ -280,10 +280,10 @@ public class GamePlayInfoCtrl : MonoBehaviour
                 _infoTextBuilder.AppendFormat(DataMgr.Instance._multiLangMgr.GetString(30020), (int)(max - sum), (int)((sum / max) * 100));
                 break;
             case GamePlayInfoType.StoryNextMedal:
-                tempValue = DataMgr.Instance.GetStoryRankScore(DataMgr.Instance.GetStoryRank() + 1);
+                nextRankScore = DataMgr.Instance.GetStoryRankScore(DataMgr.Instance.GetStoryRank() + 1);
                 // The story medal gap uses the total score at index 0 rather than a level best
                 // score, e.g. threshold 20000 minus total 18500 gives 1500.
-                _infoTextBuilder.AppendFormat(DataMgr.Instance._multiLangMgr.GetString(30019), tempValue - DataMgr.Instance.GetTotalScore(0));
+                _infoTextBuilder.AppendFormat(DataMgr.Instance._multiLangMgr.GetString(30019), nextRankScore - DataMgr.Instance.GetTotalScore(0));
                 break;
             case GamePlayInfoType.StoryHighestMedal:
                 _infoTextBuilder.AppendFormat(DataMgr.Instance._multiLangMgr.GetString(30018));
