@@ -104,10 +104,10 @@ public class LevelButtonScrollPanel : MonoBehaviour
         _buttonW = _firstButton.GetComponent<RectTransform>().rect.width;
         // Number of pooled buttons: how many pitches fit across the scroll rect, plus two.
         // Example: width 1000, button 150 and gap 50 give 5 + 2 = 7.
-        int maxLevelCount = (int)(_scrollRectRT.rect.width / (_buttonW + _buttonWGap)) + 2;
-        if (_endLevelIdx + 1 < maxLevelCount)
+        int buttonCount = (int)(_scrollRectRT.rect.width / (_buttonW + _buttonWGap)) + 2;
+        if (_endLevelIdx + 1 < buttonCount)
         {
-            maxLevelCount = _endLevelIdx + 1;
+            buttonCount = _endLevelIdx + 1;
         }
 
         int nowLevel = DataMgr.Instance.GetCurrentLevel();
@@ -115,27 +115,27 @@ public class LevelButtonScrollPanel : MonoBehaviour
         // = -pitch × level.
         _scrollRectRT.anchoredPosition3D = new Vector3(-GetButtonXPosInPanel(nowLevel), _scrollRectRT.anchoredPosition3D.y, _scrollRectRT.anchoredPosition3D.z);
 
-        int tempStartLevel = 0;
+        int startLevel = 0;
 
 
         // Chooses the first pooled level so the current level is near the middle of the pool,
         // clamped at both ends. Example with 7 buttons and end level 30: level 10 starts at 7
         // (levels 7 to 13), level 1 starts at 0, and level 29 starts at 24 (levels 24 to 30).
-        if (nowLevel < maxLevelCount / 2)
+        if (nowLevel < buttonCount / 2)
         {
-            tempStartLevel = 0;
+            startLevel = 0;
         }
-        else if (nowLevel > _endLevelIdx - maxLevelCount / 2)
+        else if (nowLevel > _endLevelIdx - buttonCount / 2)
         {
-            tempStartLevel = _endLevelIdx - maxLevelCount + 1;
+            startLevel = _endLevelIdx - buttonCount + 1;
         }
         else
         {
-            tempStartLevel = nowLevel - maxLevelCount / 2;
+            startLevel = nowLevel - buttonCount / 2;
         }
 
-        _buttonCtrList = new MainMenuLevelButton[maxLevelCount];
-        for (int i = 0; i < maxLevelCount; i++)
+        _buttonCtrList = new MainMenuLevelButton[buttonCount];
+        for (int i = 0; i < buttonCount; i++)
         {
             GameObject tempButton;
             // The scene's existing first button becomes one pool entry; the rest are cloned under
@@ -149,16 +149,16 @@ public class LevelButtonScrollPanel : MonoBehaviour
                 tempButton = Instantiate(_buttonPrefab, _scrollRectObject.transform);
             }
             RectTransform tempRT = tempButton.GetComponent<RectTransform>();
-            tempRT.anchoredPosition3D = new Vector3(GetButtonXPosInPanel(tempStartLevel + i), 0f, 0f);
+            tempRT.anchoredPosition3D = new Vector3(GetButtonXPosInPanel(startLevel + i), 0f, 0f);
             tempRT.localScale = new Vector3(1f, 1f, 1f);
             // Stored at level % pool size, the index SwapButton relies on; SetScrollPanel gives
             // each button a reference back to this panel.
-            _buttonCtrList[(tempStartLevel + i) % maxLevelCount] = tempButton.GetComponent<MainMenuLevelButton>();
-            _buttonCtrList[(tempStartLevel + i) % maxLevelCount].SetLevelNumber(tempStartLevel + i);
-            _buttonCtrList[(tempStartLevel + i) % maxLevelCount].SetScrollPanel(this);
+            _buttonCtrList[(startLevel + i) % buttonCount] = tempButton.GetComponent<MainMenuLevelButton>();
+            _buttonCtrList[(startLevel + i) % buttonCount].SetLevelNumber(startLevel + i);
+            _buttonCtrList[(startLevel + i) % buttonCount].SetScrollPanel(this);
         }
-        _leftLevelIdx = tempStartLevel;
-        _rightLevelIdx = tempStartLevel + _buttonCtrList.Length - 1;
+        _leftLevelIdx = startLevel;
+        _rightLevelIdx = startLevel + _buttonCtrList.Length - 1;
     }
 
     // Update is called once per frame
@@ -312,14 +312,14 @@ public class LevelButtonScrollPanel : MonoBehaviour
                 // Inside the bounds, the speed drops by friction × GetNomalizeV(speed) × frame
                 // time each frame; the fling ends instead once that step would be larger than the
                 // remaining speed.
-                float tempS = _scrollInfo._friction * MyUtil.GetNomalizeV(_scrollInfo._currentSpeed) * Time.deltaTime;
-                if (Mathf.Abs(_scrollInfo._currentSpeed) < Mathf.Abs(tempS))
+                float speedDrop = _scrollInfo._friction * MyUtil.GetNomalizeV(_scrollInfo._currentSpeed) * Time.deltaTime;
+                if (Mathf.Abs(_scrollInfo._currentSpeed) < Mathf.Abs(speedDrop))
                 {
                     _scrollInfo.Init();
                 }
                 else
                 {
-                    _scrollInfo._currentSpeed -= tempS;
+                    _scrollInfo._currentSpeed -= speedDrop;
                 }
             }
         }
@@ -338,11 +338,11 @@ public class LevelButtonScrollPanel : MonoBehaviour
         {
             // tempMod is the distance past the last whole pitch; C# % keeps the dividend's sign,
             // hence Abs. Within 0.05 the content counts as resting, and no move starts.
-            float tempPos = _buttonW + _buttonWGap;
-            float tempMod = Mathf.Abs(_scrollRectRT.anchoredPosition3D.x % tempPos);
+            float pitch = _buttonW + _buttonWGap;
+            float tempMod = Mathf.Abs(_scrollRectRT.anchoredPosition3D.x % pitch);
             if (tempMod > 0.05f)
             {
-                float tempLength = _scrollRectRT.anchoredPosition3D.x;
+                float contentX = _scrollRectRT.anchoredPosition3D.x;
                 // GetFocusedLevel truncates toward zero, so it is negative only when the content
                 // is more than one pitch to the right of level 0.
                 int tempNearIndex = GetFocusedLevel();
@@ -360,7 +360,7 @@ public class LevelButtonScrollPanel : MonoBehaviour
                     // the next one. Example with pitch 200: x = -330 gives level 1 and remainder
                     // 130, so it moves to level 2 at -400; x = -250 gives remainder 50 and returns
                     // to level 1 at -200. A positive x always returns to tempNearIndex.
-                    if (tempMod < tempPos * 0.5f || tempLength > 0f)
+                    if (tempMod < pitch * 0.5f || contentX > 0f)
                     {
                         GoButtonPos(tempNearIndex, 0.1f);
                     }
