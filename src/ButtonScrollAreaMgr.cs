@@ -332,22 +332,22 @@ public class ButtonScrollAreaMgr : MonoBehaviour {
 
     public int GetButtonCountInPage()
     {
-        float newButtonGab = 0;
+        float buttonPitch = 0;
         float scrollAreaSize = 0;
         int countInScreen = 0;
         if(_direction == ScrollDirection.H)
         {
-            newButtonGab = _buttonSize.x + _buttonGab;
+            buttonPitch = _buttonSize.x + _buttonGab;
             scrollAreaSize = _scrollRectRT.rect.width;
         }
         else
         {
-            newButtonGab = _buttonSize.y + _buttonGab;
+            buttonPitch = _buttonSize.y + _buttonGab;
             scrollAreaSize = _scrollRectRT.rect.height;
         }
         // Example: viewport 800, button 200, gap 20 gives 800/220 = 3.6, truncated to 3, plus one
         // for a partial button makes 4, so Awake builds a pool of 6.
-        countInScreen = (int)(scrollAreaSize / newButtonGab) + 1;
+        countInScreen = (int)(scrollAreaSize / buttonPitch) + 1;
         return countInScreen;
     }
 
@@ -359,22 +359,22 @@ public class ButtonScrollAreaMgr : MonoBehaviour {
     {
         if (_contentViewSet == false)
         {
-            float largeSize = 0;
+            float buttonLength = 0;
             if (_direction == ScrollDirection.H)
             {
-                largeSize = _buttonSize.x;
+                buttonLength = _buttonSize.x;
             }
             else
             {
-                largeSize = _buttonSize.y;
+                buttonLength = _buttonSize.y;
             }
             // Edge gaps at both ends, gaps between neighbours, and the buttons: 10 buttons of 200
             // with both gaps 20 give 40 + 180 + 2000 = 2220.
-            float totalSize = (_upDownGab * 2) + (_buttonGab * (_buttonTotalCount - 1)) + (largeSize * _buttonTotalCount);
+            float totalSize = (_upDownGab * 2) + (_buttonGab * (_buttonTotalCount - 1)) + (buttonLength * _buttonTotalCount);
             if(_centerStart == true)
             {
                 // Extra length lets entries at the ends be scrolled toward the viewport centre.
-                totalSize += ((_direction == ScrollDirection.H ? _scrollRectRT.rect.width : _scrollRectRT.rect.height) - (largeSize));
+                totalSize += ((_direction == ScrollDirection.H ? _scrollRectRT.rect.width : _scrollRectRT.rect.height) - (buttonLength));
             }
             if(_direction == ScrollDirection.H)
             {
