@@ -144,9 +144,9 @@ public class SkillPageCtrl : MonoBehaviour {
         {
             arrPosIndex[skilIdx] = -1;
 
-            for (int skillCount = 0; skillCount < DataMgr.Instance.GetSkillInfoDataLenthWithSkillType(skilIdx); skillCount++)
+            for (int skillLevel = 0; skillLevel < DataMgr.Instance.GetSkillInfoDataLenthWithSkillType(skilIdx); skillLevel++)
             {
-                int unlockLevel = DataMgr.Instance.GetSkillOpenLevel(skilIdx, skillCount);
+                int unlockLevel = DataMgr.Instance.GetSkillOpenLevel(skilIdx, skillLevel);
                 Vector2 iconPos = new Vector2(startPosX, iconGap);
 
                 if (unlockLevel > -1)
@@ -158,7 +158,7 @@ public class SkillPageCtrl : MonoBehaviour {
                     iconPos.y += lineToLineGap * lineNumber;
 
                     // 해당 레벨에 선택에 따라서 한줄에 들어가는 position을 바꾼다.
-                    if(DataMgr.Instance.IsOnlyOneSkillInClearLevel((InGameMgr.SkillType)skilIdx, unlockLevel) || skillCount == 0)
+                    if(DataMgr.Instance.IsOnlyOneSkillInClearLevel((InGameMgr.SkillType)skilIdx, unlockLevel) || skillLevel == 0)
                     {
                         iconPos.x += iconPosX;
                     }
@@ -180,7 +180,7 @@ public class SkillPageCtrl : MonoBehaviour {
 
                     // 스킬가지고 있는 정보 설정
                     SkillPageIconCtrl skillIconCtrl = instObj.GetComponent<SkillPageIconCtrl>();
-                    skillIconCtrl.InitIconType(iconType, skilIdx, skillCount, unlockLevel);
+                    skillIconCtrl.InitIconType(iconType, skilIdx, skillLevel, unlockLevel);
                     skillIconCtrl.AddNoticeClickSkillInfoButton(new SkillPageIconCtrl.NoticeClickSkillInfoButton(NoticeClickSkillInfoButton));
                     skillIconCtrl.AddNoticeChangeSelectInfo(new SkillPageIconCtrl.NoticeChangeSelectInfo(NoticeChangeIconSelectInfo));
                     
