@@ -31,7 +31,7 @@ public class SelectLanguageButtonCtrl : MonoBehaviour
         selectLanBtnScrollAreaMgr.SetButtonTotalCount(DataMgr.Instance._multiLangMgr.GetLanguageCount());
 
         _selectPopupMovingCtrl = _selectPopup.GetComponent<UIMovingCtrl>();
-        _selectPopupMovingCtrl.AddNoticeScaleEnd(new UIMovingCtrl.NoticeScaleEnd(NoticeSelectPopupEnd));
+        _selectPopupMovingCtrl.AddNoticeScaleEnd(NoticeSelectPopupEnd);
 
         _selectPopupScrollRect = _selectPopup.GetComponent<ScrollRect>();
         // Kept off until the open animation ends, so a scroll cannot start mid-scale.

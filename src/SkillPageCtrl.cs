@@ -181,8 +181,8 @@ public class SkillPageCtrl : MonoBehaviour {
                     // 스킬가지고 있는 정보 설정
                     SkillPageIconCtrl skillIconCtrl = instObj.GetComponent<SkillPageIconCtrl>();
                     skillIconCtrl.InitIconType(iconType, skilIdx, skillLevel, unlockLevel);
-                    skillIconCtrl.AddNoticeClickSkillInfoButton(new SkillPageIconCtrl.NoticeClickSkillInfoButton(NoticeClickSkillInfoButton));
-                    skillIconCtrl.AddNoticeChangeSelectInfo(new SkillPageIconCtrl.NoticeChangeSelectInfo(NoticeChangeIconSelectInfo));
+                    skillIconCtrl.AddNoticeClickSkillInfoButton(NoticeClickSkillInfoButton);
+                    skillIconCtrl.AddNoticeChangeSelectInfo(NoticeChangeIconSelectInfo);
                     
 
                     _iconCtrlArr_LineNumber[lineNumber].Add(skillIconCtrl);
