@@ -334,7 +334,6 @@ public class ButtonScrollAreaMgr : MonoBehaviour {
     {
         float buttonPitch = 0;
         float scrollAreaSize = 0;
-        int countInScreen = 0;
         if(_direction == ScrollDirection.H)
         {
             buttonPitch = _buttonSize.x + _buttonGab;
@@ -347,8 +346,7 @@ public class ButtonScrollAreaMgr : MonoBehaviour {
         }
         // Example: viewport 800, button 200, gap 20 gives 800/220 = 3.6, truncated to 3, plus one
         // for a partial button makes 4, so Awake builds a pool of 6.
-        countInScreen = (int)(scrollAreaSize / buttonPitch) + 1;
-        return countInScreen;
+        return (int)(scrollAreaSize / buttonPitch) + 1;
     }
 
     /// <summary>

@@ -250,7 +250,6 @@ public class SkillPageCtrl : MonoBehaviour {
 
     float GetOpenLevelGaugeRatio(int startLevel, int endLevel)
     {
-        float openRatio = 0;
         float exLevel = 0;
         float clearEx = 0;
         for (int i = startLevel; i <= endLevel; i++)
@@ -272,9 +271,7 @@ public class SkillPageCtrl : MonoBehaviour {
         }
 
 
-        openRatio = clearEx / exLevel;
-
-        return openRatio;
+        return clearEx / exLevel;
     }
 
     int GetIconLineNumber(int openLevel)
