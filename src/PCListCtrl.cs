@@ -67,7 +67,7 @@ public class PCListCtrl : MonoBehaviour
 
         float skinListAngle = angleMax;
         
-        float pcCountF = (float)(_pcListArr.Length - 1);
+        float pcCountF = _pcListArr.Length - 1;
         // The ring is only built when there are at least two skins, since the spacing divides 90
         // degrees by Length - 1.
         if (pcCountF > 0.0f)

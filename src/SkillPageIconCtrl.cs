@@ -151,7 +151,7 @@ public class SkillPageIconCtrl : MonoBehaviour {
 
     public int GetSkillTypeIdx()
     {
-        return (int)_skillTypeIdx;
+        return _skillTypeIdx;
     }
 
     public SKillIconType GetSkillIconType()
@@ -187,7 +187,7 @@ public class SkillPageIconCtrl : MonoBehaviour {
     {
         _skillLevelNumber.SetNumber(level, multiplyNumber);
 
-        _skillImage.sprite = _skillIconSpriteListCtrl.GetSkillIconSprite(_skillTypeIdx, (int)(level + multiplyNumber - 1));
+        _skillImage.sprite = _skillIconSpriteListCtrl.GetSkillIconSprite(_skillTypeIdx, level + multiplyNumber - 1);
     }
 
     public void OnClickInfoButton()
