@@ -33,7 +33,7 @@ public class SkillPageIconCtrl : MonoBehaviour {
     
     public GameObject _selectToggle;
     Toggle _selectToggleCtrl;
-    bool firstToggleChange;
+    bool _ignoreNextToggleChange;
 
     public GameObject _selectArrow;
 
@@ -123,7 +123,7 @@ public class SkillPageIconCtrl : MonoBehaviour {
 
             if (beforeSelectToggle != afterSelectToggleState)
             {
-                firstToggleChange = true;
+                _ignoreNextToggleChange = true;
                 _selectToggleCtrl.isOn = afterSelectToggleState;
             }
             
@@ -168,7 +168,7 @@ public class SkillPageIconCtrl : MonoBehaviour {
     {
         if (_selectToggleCtrl.isOn != isOn)
         {
-            firstToggleChange = true;
+            _ignoreNextToggleChange = true;
             _selectToggleCtrl.isOn = isOn;       
         }
     }
@@ -212,9 +212,9 @@ public class SkillPageIconCtrl : MonoBehaviour {
 
     public void ChangeToggle()
     {
-        if(firstToggleChange)
+        if(_ignoreNextToggleChange)
         {
-            firstToggleChange = false;
+            _ignoreNextToggleChange = false;
         }
         else
         {
