@@ -211,31 +211,31 @@ public class SkillPageCtrl : MonoBehaviour {
 
         for (int i = 0; i < _iconCtrlArr_SkillType[skillIdx].Count; i++)
         {
-            SkillPageIconCtrl skt = _iconCtrlArr_SkillType[skillIdx][i];
+            SkillPageIconCtrl iconCtrl = _iconCtrlArr_SkillType[skillIdx][i];
 
-            if (skt.GetSkillIconType() == SkillPageIconCtrl.SKillIconType.AutoOpen)
+            if (iconCtrl.GetSkillIconType() == SkillPageIconCtrl.SKillIconType.AutoOpen)
             {
-                skt.SetLevelNumber(idleCount, 0);
+                iconCtrl.SetLevelNumber(idleCount, 0);
                 idleCount++;
             }
             else
             {
-                if (skt.GetOpenLevel() <= DataMgr.Instance.GetLastClearLevel())
+                if (iconCtrl.GetOpenLevel() <= DataMgr.Instance.GetLastClearLevel())
                 {
                     // toggle이 켜진 것만 숫자를 알아볼 수 있도록 한다.
-                    if (skt.GetToggleON())
+                    if (iconCtrl.GetToggleON())
                     {
-                        skt.SetLevelNumber(idleCount, 0);
+                        iconCtrl.SetLevelNumber(idleCount, 0);
                         idleCount++;
                     }
                     else
                     {
-                        skt.SetLevelNumber(checkCount, 1);
+                        iconCtrl.SetLevelNumber(checkCount, 1);
                     }
                 }
                 else
                 {
-                    skt.SetLevelNumber(checkCount, 1);
+                    iconCtrl.SetLevelNumber(checkCount, 1);
                     doubleCheckCount++;
                 }
             }
