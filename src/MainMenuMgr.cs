@@ -1092,10 +1092,10 @@ public class MainMenuMgr : MonoBehaviour
         _currentPopupObject.SetActive(true);
         _currentPopupType = popupType;
 
-        float size = (_popupPanelRT.rect.height * 0.5f) + (_popupMoveObjectRT.rect.height * 0.5f);
-        _popupMoveObjectRT.anchoredPosition3D = new Vector3(_popupMoveObjectFirstPosition.x, size, _popupMoveObjectFirstPosition.z);
+        float hiddenY = (_popupPanelRT.rect.height * 0.5f) + (_popupMoveObjectRT.rect.height * 0.5f);
+        _popupMoveObjectRT.anchoredPosition3D = new Vector3(_popupMoveObjectFirstPosition.x, hiddenY, _popupMoveObjectFirstPosition.z);
 
-        MyUtil.InitValueWithTimeRatio(ref _popupMoveInfo, size, _popupMoveObjectFirstPosition.y, _popupMoveTime, 0.0f, 0.05f, 0.7f);
+        MyUtil.InitValueWithTimeRatio(ref _popupMoveInfo, hiddenY, _popupMoveObjectFirstPosition.y, _popupMoveTime, 0.0f, 0.05f, 0.7f);
 
         _popupPanelImage.color = new Color(_popupPanelImageFirstColor.r, _popupPanelImageFirstColor.g,
             _popupPanelImageFirstColor.b, 0.0f
@@ -1132,8 +1132,7 @@ public class MainMenuMgr : MonoBehaviour
                     }
                     break;
             }
-            float size = _popupMoveObjectRT.anchoredPosition3D.y;
-            MyUtil.InitValueWithTimeRatio(ref _popupMoveInfo, size, _popupMoveInfo._startV, _popupMoveTime, 0.0f, -0.1f, 0.3f);
+            MyUtil.InitValueWithTimeRatio(ref _popupMoveInfo, _popupMoveObjectRT.anchoredPosition3D.y, _popupMoveInfo._startV, _popupMoveTime, 0.0f, -0.1f, 0.3f);
 
             _currentPopupType = PopupType.None;
             _popupState = PopupState.Close;
@@ -1152,15 +1151,15 @@ public class MainMenuMgr : MonoBehaviour
             float ratio = _popupMoveInfo._currentTime / _popupMoveInfo._targetTime;
             if (_popupState == PopupState.Open)
             {
-                Color temp = _popupPanelImageFirstColor;
-                temp.a = _popupPanelImageFirstColor.a * ratio;
-                _popupPanelImage.color = temp;
+                Color panelColor = _popupPanelImageFirstColor;
+                panelColor.a = _popupPanelImageFirstColor.a * ratio;
+                _popupPanelImage.color = panelColor;
             }
             else
             {
-                Color temp = _popupPanelImageFirstColor;
-                temp.a = _popupPanelImageFirstColor.a - (_popupPanelImageFirstColor.a * ratio);
-                _popupPanelImage.color = temp;
+                Color panelColor = _popupPanelImageFirstColor;
+                panelColor.a = _popupPanelImageFirstColor.a - (_popupPanelImageFirstColor.a * ratio);
+                _popupPanelImage.color = panelColor;
             }
 
             if(!_popupMoveInfo._isChanging)
